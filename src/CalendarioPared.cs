@@ -11,7 +11,7 @@ public class CalendarioPared : Examinable
         string t = Idioma.Ingles
             ? "November 1994. Thursday the 17th, circled in pen: \"Dr. Hale 10:00\"."
             : "Noviembre de 1994. El jueves 17, rodeado a boli: «Dr. Hale 10:00».";
-        if (Visor.I.Mostrar(this, t) && Jugador.I)
+        if (Visor.I.Mostrar(this, t, null) && Jugador.I)
         {
             var ual = Jugador.I.camara.Find("Examinando");
             // Enlarged 1.7x only when Mostrar accepted the view.

@@ -154,7 +154,7 @@ public class DemoExe : MonoBehaviour
             // The first 4 steps wait 2.5 s and the other 22 wait 7 s: 10 + 154 = 164 s of play.
             yield return new WaitForSecondsRealtime(i < 4 ? 2.5f : 7f);
             string dice = Narrador.I ? Narrador.I.ActualES : "";
-            string lo = Tareas.I ? string.Join(" | ", Tareas.I.Lista.Where(x => !x.hecha).Select(x => x.texto)) : "";
+            string lo = Tareas.I ? string.Join(" | ", Tareas.I.Lista.Where(x => !x.hecha).Select(x => x.es)) : "";
             // Logs only when the narrator's line changes, or on every third step.
             if (dice != ult || i % 3 == 0)
             {

@@ -397,6 +397,19 @@ public partial class Guion : MonoBehaviour {
         }
     }
 
+    // ---- Pasada de noche: lo que leen la noche y el perro y no monta nadie más -------------
+    void MontarNoche()
+    {
+        // Each step is wrapped, so an exception logs a warning and the remaining steps still run.
+        void P(string que, Action a) { try { a(); } catch (Exception e) { Debug.LogWarning("[Noche] " + que + ": " + e); } }
+        // El haz y la galleta de la linterna, la bruma de fuera y los rayos de las ventanas (LuzCine).
+        P("luz de cine", MontarLuzCine);
+        // Los grillos y el viento de las rendijas, que miran si la luna está puesta.
+        P("ambiente", () => { if (!GetComponent<AmbienteNoche>()) gameObject.AddComponent<AmbienteNoche>().guion = this; });
+        // La zona para acariciar a Duke: va tras MontarExtras, que pone a Duke en su caseta.
+        P("caricia", MontarCaricia);
+    }
+
     void AjustarLuces()
     {
         var lu = FindObjectsByType<Light>(FindObjectsInactive.Include).FirstOrDefault(x => x.name == "Linterna");

@@ -181,6 +181,27 @@ public partial class Guion : MonoBehaviour
         Tareas.I.Hecha(es);
     }
 
+    // Lo que hay de la cama a la pared por dir, con dos rayos desde el centro de la cama (a 0.4 y a 1.2 de
+    // alto) y sumados: un rayo solo se cuela por un hueco. No cuentan la cama, los muebles de la casa llena,
+    // el jugador ni los disparadores; un rayo sin pared vale 9, como en Dormir.
+    float DistDoblada(Vector3 dir, Interactuable cama, Bounds bc, GameObject llena)
+    {
+        float suma = 0f;
+        foreach (float alto in new[] { 0.4f, 1.2f })
+        {
+            float d = 9f;
+            foreach (var h in Physics.RaycastAll(bc.center + Vector3.up * alto, dir, 4f, ~0, QueryTriggerInteraction.Ignore)
+                                 .OrderBy(q => q.distance))
+            {
+                Transform t = h.collider.transform;
+                if (t.IsChildOf(cama.transform) || (llena && t.IsChildOf(llena.transform)) || h.collider.GetComponentInParent<Jugador>()) continue;
+                d = h.distance; break;
+            }
+            suma += d;
+        }
+        return suma;
+    }
+
     float Distancia(Transform t)
     {
         var d = t.position - Jugador.I.transform.position; d.y = 0;

@@ -306,7 +306,7 @@ public partial class Guion : MonoBehaviour
         D("Hay algo en el tejado.", "There's something on the roof.");
         yield return Callar();
 
-        if (puntoPasillo) yield return Llegar("Sal al pasillo", "Go out to the hallway", puntoPasillo);
+        if (puntoPasillo) yield return Llegar("Sal al pasillo", "Go out to the hallway", puntoPasillo, 1.5f);
         yield return new WaitForSeconds(1f);
         if (puntoAtico) SonarEn("aranazos_madera", puntoAtico.position);
         yield return new WaitForSeconds(1.5f);
@@ -573,5 +573,86 @@ public partial class Guion : MonoBehaviour
         yield return Tarea("Ve a dormir", "Go to sleep", "cama");
         yield return Dormir();
         yield return Dia4();
+    }
+
+    // Susto del arroyo: de vuelta de las bayas, ya cruzado el arroyo, el abuelo se queda de pie en el
+    // agua, a la espalda, donde cruzaste; una rama avisa. Si te vuelves y lo miras, un golpe y se va;
+    // si no, se va solo al llegar a la casa o al minuto.
+    IEnumerator SustoArroyo()
+    {
+        Transform arroyo = Buscar("P_arroyo");
+        if (!imitador || !arroyo) yield break;
+        var j = Jugador.I; var cam = j.camara;
+        // El lado de casa queda detrás de P_arroyo (su frente mira a las bayas). Solo si vuelves de
+        // ellas: espera a que lo cruces y te alejes 6 m.
+        if (Vector3.Dot(j.transform.position - arroyo.position, arroyo.forward) < 0f) yield break;
+        while (Vector3.Dot(j.transform.position - arroyo.position, arroyo.forward) > -6f)
+        {
+            if (DentroCasa()) yield break;
+            yield return null;
+        }
+        // En la línea del arroyo, frente a donde lo cruzaste, sobre el terreno.
+        Vector3 pj = j.transform.position;
+        Vector3 pie = pj - arroyo.forward * Vector3.Dot(pj - arroyo.position, arroyo.forward);
+        if (Physics.Raycast(pie + Vector3.up * 30f, Vector3.down, out RaycastHit suelo, 60f, ~0, QueryTriggerInteraction.Ignore)) pie = suelo.point;
+        if (!FiguraAbuelo(pie, pj, false, "quieto")) yield break;
+        SonarEn("rama", pie + Vector3.up, 0.9f);
+        // Cuenta 0,4 s mirándolo (a menos de 15° de la cabeza), sumados aunque no sean seguidos.
+        float mirando = 0f, t0 = Time.time;
+        while (figuraPropia && mirando < 0.4f && !DentroCasa() && (!puntoPorche || Distancia(puntoPorche) > 2.2f)
+               && Time.time - t0 < 60f)
+        {
+            if (Vector3.Angle(cam.forward, pie + Vector3.up * 1.5f - cam.position) < 15f) mirando += Time.deltaTime;
+            yield return null;
+        }
+        if (figuraPropia && mirando >= 0.4f)
+        {
+            Sonar("aparecer", 1f);
+            yield return Tiron(1f, 0.4f);
+            SonarEn("huida", pie + Vector3.up * 1.5f, 0.8f);
+        }
+        QuitarFigura();
+    }
+
+    // Susto del porche: con la puerta ya cerrada, los pasos que venían detrás suben al porche y
+    // cruzan las tablas hasta la puerta. Se paran, prueban el pomo, llaman y se van por donde vinieron.
+    IEnumerator SustoPorche()
+    {
+        if (!puntoPorche || !puertaEntrada) yield break;
+        Vector3 puerta = Caja(puertaEntrada.gameObject).center;
+        Vector3 fuera = puntoPorche.position - puerta; fuera.y = 0f;
+        if (fuera.sqrMagnitude < 0.01f) fuera = fueraCasa;
+        fuera.Normalize();
+        var go = new GameObject("Pasos_porche");
+        pasosPorche = go.AddComponent<AudioSource>();
+        pasosPorche.clip = S("pasos_porche"); pasosPorche.loop = true; pasosPorche.volume = 0.9f;
+        pasosPorche.spatialBlend = 1f; pasosPorche.minDistance = 2f; pasosPorche.maxDistance = 30f;
+        yield return new WaitForSeconds(1.5f);
+        // De los escalones (4,5 m) a la puerta (0,6 m), a la altura del porche, en 2,8 s.
+        if (pasosPorche && pasosPorche.clip) pasosPorche.Play();
+        for (float t = 0f; t < 2.8f && go; t += Time.deltaTime)
+        {
+            go.transform.position = Pisada(Mathf.Lerp(4.5f, 0.6f, t / 2.8f));
+            yield return null;
+        }
+        if (pasosPorche) pasosPorche.Stop();
+        yield return new WaitForSeconds(2f);              // quieto al otro lado de la puerta
+        SonarEn("pomo", puerta, 1f);
+        StartCoroutine(Tiron(0.5f, 0.25f));
+        yield return new WaitForSeconds(1.2f);
+        SonarEn("llamar_puerta", puerta, 0.9f);
+        yield return new WaitForSeconds(2.5f);
+        // y se va, cada vez más lejos
+        if (pasosPorche && pasosPorche.clip) pasosPorche.Play();
+        for (float t = 0f; t < 3.2f && go; t += Time.deltaTime)
+        {
+            go.transform.position = Pisada(Mathf.Lerp(0.6f, 9f, t / 3.2f));
+            pasosPorche.volume = Mathf.Lerp(0.9f, 0.2f, t / 3.2f);
+            yield return null;
+        }
+        if (go) Destroy(go);
+        pasosPorche = null;
+
+        Vector3 Pisada(float lejos) { Vector3 q = puerta + fuera * lejos; q.y = puntoPorche.position.y + 0.1f; return q; }
     }
 }

@@ -2,9 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
-public partial class Guion:MonoBehaviour{[Header("Escena")] public Light luna;public GameObject imitador;public Transform puntoPorche;Personaje imit;Puerta puertaEntrada;
-const float EXTRA_SUSTO=0.6f;bool muerteEnCurso;
-Animator[] animsMuerte;float[] velAnimsMuerte;List<Renderer> ocultosMuerte;BrazoIK ikMuerte;EstirarCabeza estiraMuerte;GarraDedos garraMuerte;Camera camMuerte;float fovMuerte,velPuertaMuerte;Vector3 lpMuerte;static Material matSangre;readonly List<Object> trastosMuerte=new();
+public partial class Guion:MonoBehaviour{
 void LimpiarMuerte(){
 foreach(var o in trastosMuerte){if(!o)continue;
 // Components added to this same object are destroyed on their own, because destroying their
@@ -30,6 +28,16 @@ Glitch(0);
 /// Disabling mid-scene still restores the camera, animators, hidden renderers and door speed.
 /// </summary>
 void OnDisable(){LimpiarMuerte();LimpiarSustos();}
+// Lo que un susto deja a medias se quita, como LimpiarMuerte con la muerte: la luz del relampago (con
+// su resplandor), el color de la niebla, los pasos del porche, la figura del abuelo y la mano del cristal.
+void LimpiarSustos(){
+if(luzSusto)Destroy(luzSusto.gameObject);luzSusto=null;
+NieblaComoAntes();
+if(pasosPorche)Destroy(pasosPorche.gameObject);pasosPorche=null;
+QuitarFigura();
+if(manoCristal)manoCristal.SetActive(false);
+fotoSusto=fotoSusto2=false;
+}
 // ---------- material de pegatinas ----------
 static Material MatPegatina(Texture tex,Color c){
 var su=Shader.Find("Universal Render Pipeline/Unlit");var sh=su?su:Shader.Find("Sprites/Default");

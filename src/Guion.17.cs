@@ -460,6 +460,46 @@ public partial class Guion : MonoBehaviour
         D("¿Dejé la puerta así?", "Did I leave the door like that?");
     }
 
+    // Susto del bosque: camino del bidón, la figura del abuelo asoma tras un pino, más allá de la
+    // camioneta y mirando hacia ti. Si la miras un momento, un golpe y se va; si no, se va sola al
+    // coger el bidón, al volver a casa o a los dos minutos.
+    IEnumerator SustoBosque()
+    {
+        if (!imitador || !coche || !objetos.TryGetValue("bidon", out var bidon) || !bidon) yield break;
+        var j = Jugador.I; var cam = j.camara;
+        // Un segundo para que la tarea del bidón lo active: desde entonces, inactivo es que ya se cogió.
+        yield return new WaitForSeconds(1f);
+        // Fuera de casa y a menos de 14 m de la camioneta.
+        while (DentroCasa() || Vector3.Distance(j.transform.position, coche.transform.position) > 14f)
+        {
+            if (!bidon.activo) yield break;
+            yield return null;
+        }
+        Vector3 lejos = coche.transform.position - CasaB().center; lejos.y = 0f;
+        if (lejos.sqrMagnitude < 0.01f) lejos = fueraCasa;
+        lejos.Normalize();
+        // 16 m más allá de la camioneta, algo a un lado, sobre el terreno y tras el pino más cercano.
+        Vector3 pie = coche.transform.position + lejos * 16f + Vector3.Cross(Vector3.up, lejos) * 4f;
+        if (Physics.Raycast(pie + Vector3.up * 30f, Vector3.down, out RaycastHit suelo, 60f, ~0, QueryTriggerInteraction.Ignore)) pie = suelo.point;
+        pie = JuntoAPino(pie, cam.position, 6f);
+        if (!FiguraAbuelo(pie, cam.position, false, "quieto")) yield break;
+        SonarEn("rama", pie + Vector3.up, 0.7f);
+        // Cuenta 0,6 s mirándola (a menos de 15° de la cabeza), sumados aunque no sean seguidos.
+        float mirando = 0f, t0 = Time.time;
+        while (figuraPropia && mirando < 0.6f && bidon.activo && !DentroCasa() && Time.time - t0 < 120f)
+        {
+            if (Vector3.Angle(cam.forward, pie + Vector3.up * 1.5f - cam.position) < 15f) mirando += Time.deltaTime;
+            yield return null;
+        }
+        if (figuraPropia && mirando >= 0.6f)
+        {
+            Sonar("aparecer", 0.9f);
+            yield return Tiron(0.8f, 0.35f);
+            SonarEn("huida", pie + Vector3.up * 1.5f, 0.8f);
+        }
+        QuitarFigura();
+    }
+
     // Mano en el cristal: la huella (Huella_mano) por fuera del cristal
     // del dormitorio, con un rastro debajo. Acaba cuando la miras de cerca.
     IEnumerator ManoEnElCristal()

@@ -9,6 +9,8 @@ public partial class Guion : MonoBehaviour
         if (!cabT) return;
         float ya = 2.88f; var techo = Buscar("Techo_a"); if (techo) ya = Caja(techo.gameObject).max.y;
         Material sab = MatColor("Sabana_atico", new Color(0.62f, .6f, .54f), .06f, 0f);
+        // Un punto del ático: (x, y) en planta de la cabaña y h de altura sobre su suelo, que es lo alto del techo de abajo.
+        Vector3 qd(float x, float y, float h) { Vector3 v = B(x, y, 0f); v.y = ya + h; return v; }
         // Cajas y maletas amontonadas
         Clon("Caja_carton", qd(2.2f, 7.4f, 0f), 10, 1.2f, true);
         Clon("Caja_carton", qd(2.25f, 7.42f, 0.4f), -25, 1.0f, false);
@@ -205,6 +207,21 @@ public partial class Guion : MonoBehaviour
                 Clon("Caja_carton", c0 + lado * .62f, 40f, 1.1f, true);
             }
         }
+    }
+
+    // Un rótulo de letras sueltas (sin papel): en pos y con giro rot en el mundo, colgado de padre sin moverse,
+    // de tamaño de letra tam, color c y ancho de caja ancho; se lee mirando hacia su +Z. La letra es la primera de la escena.
+    void QTxt(Transform padre, string texto, Vector3 pos, Quaternion rot, float tam, Color c, float ancho)
+    {
+        TMPro.TMP_FontAsset f = FindObjectsByType<TMPro.TMP_Text>(FindObjectsInactive.Include, FindObjectsSortMode.None)
+            .Select(x => x.font).FirstOrDefault(x => x);
+        TMPro.TextMeshPro t = new GameObject("Rotulo").AddComponent<TMPro.TextMeshPro>();
+        t.transform.SetPositionAndRotation(pos, rot);
+        if (padre) t.transform.SetParent(padre, true);
+        if (f) t.font = f;
+        t.text = texto; t.fontSize = tam; t.color = c;
+        t.alignment = TMPro.TextAlignmentOptions.Center;
+        t.rectTransform.sizeDelta = new Vector2(ancho, tam * 0.5f);
     }
 
     static Mesh Esfera()

@@ -171,7 +171,7 @@ public partial class Guion : MonoBehaviour
                 foreach (var MR in g.GetComponentsInChildren<MeshRenderer>())
                 {
                     var ms = MR.sharedMaterials;
-                    for (int k = 0; k < ms.Length; k++) ms[k] = MatCasa(cosa);
+                    for (int k = 0; k < ms.Length; k++) ms[k] = MatCasa(cosa, false);
                     MR.sharedMaterials = ms;
                     MR.lightProbeUsage = UnityEngine.Rendering.LightProbeUsage.Off;
                 }

@@ -374,6 +374,13 @@ public partial class Guion : MonoBehaviour
     // Pantufla tumbada de lado: suela, plantilla y empeine de paño de cuadros con ribete.
     GameObject D13HacerZapatilla()
     {
+        // Perfiles a lo largo del pie, con s de -0.1375 (talón) a 0.1375 (punta). ry: el semiancho mayor de la
+        // suela, 2.6 cm en el talón, 3.8 en medio y 4.2 en la punta; rz: el semiancho que de verdad tiene el
+        // contorno en s, donde se apoya el empeine; sd: lo alto del empeine, 4.8 cm en la boca (s = -0.015) y
+        // casi nada en la punta.
+        static float ry(float s) { float t = s / .1375f; return .038f + .008f * t - .004f * t * t; }
+        static float rz(float s) { float t = s / .1375f; return ry(s) * Mathf.Pow(Mathf.Max(0f, 1f - t * t), .35f); }
+        static float sd(float s) { float u = (s + .015f) / .1525f; return .048f * Mathf.Sqrt(Mathf.Max(0f, 1f - u * u)); }
         Vector3[] contorno(float y, float escala)
         {
             var q = new Vector3[30];

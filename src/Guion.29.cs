@@ -157,7 +157,7 @@ public partial class Guion : MonoBehaviour
             return new Vector3((0.5f - u) * W, (w - 0.5f) * H,
                 0.0012f + seno + Mathf.Max(0f, onda));
         }, p => Vector3.forward, Vector2.one);
-        D13Obj(cont.transform, "Calendario_hoja", malla, mat);
+        D13Obj(cont.transform, "Calendario_hoja", malla, mat, Vector3.zero);
         // Chincheta roja torneada, clavada arriba.
         PiezaTorno(cont.transform, "Calendario_chincheta",
             new Vector3(W * 0.005f, 0.48567706f * H, 0.0012f),
@@ -252,7 +252,7 @@ public partial class Guion : MonoBehaviour
         }, p => Vector3.up, new Vector2(0.9f, 0.7f));
         Material tela = D13Doble(new Material(MatCasa("c_trapo", false)) { name = "Trapo_banco" });
         tela.SetColor("_BaseColor", new Color(0.6f, 0.55f, 0.47f));
-        D13Obj(raiz.transform, "Radio_trapo", trapo, tela);
+        D13Obj(raiz.transform, "Radio_trapo", trapo, tela, Vector3.zero);
 
         // La caja de madera.
         Transform radio = new GameObject("Radio_valvulas").transform;
@@ -450,5 +450,40 @@ public partial class Guion : MonoBehaviour
             r.shadowCastingMode = ShadowCastingMode.Off;
         }
         return raiz;
+    }
+
+    // Pone en el tablero del banco lo que hace «hacer»: prueba los sitios (x y z del banco, giro sobre el
+    // suyo) en orden y lo deja en el primero donde su caja no se sale del banco ni pisa ninguna de «otros»;
+    // la caja del propio banco no cuenta. Lo puesto entra en «otros» y en lo ocupado; sin sitio, null.
+    GameObject ColocarEnBanco(Transform banco, Bounds bb, List<Bounds> otros, string nombre,
+                              System.Func<GameObject> hacer, (float x, float z, float giro)[] sitios)
+    {
+        int n = 0; string porque = "";
+        foreach (var (x, z, giro) in sitios)
+        {
+            n++;
+            var g = hacer();
+            // El tablero queda a 0.88 en coordenadas del banco, y cada pieza se hace con su apoyo en el origen.
+            g.transform.SetPositionAndRotation(banco.TransformPoint(new Vector3(x, 0.88f, z)),
+                banco.rotation * Quaternion.Euler(0, giro, 0));
+            Bounds b = Caja(g);
+            // Como en EstorbaCasa: 4 mm más arriba y 6 mm menos por cada lado, así lo que solo toca no cuenta.
+            Bounds real = new Bounds(b.center + Vector3.up * 0.004f, Vector3.Max(b.size - Vector3.one * 0.012f, Vector3.one * 0.005f));
+            if (b.min.x < bb.min.x || b.max.x > bb.max.x || b.min.z < bb.min.z || b.max.z > bb.max.z)
+                porque = "se sale del banco";
+            else if (otros.Any(o => o != bb && o.Intersects(real)))
+                porque = "pisa algo ya puesto";
+            else
+            {
+                otros.Add(b); casaOcupado.Add(b); casaSi++;
+                Physics.SyncTransforms();
+                Debug.Log("[Detalle13] " + nombre + " en " + g.transform.position.ToString("F3") + " (intento " + n + ")");
+                return g;
+            }
+            Debug.Log("[Detalle13] " + nombre + " intento " + n + " NO: " + porque);
+            D13Quitar(g);
+        }
+        Debug.Log("[Detalle13] " + nombre + ": SIN SITIO (" + porque + ")");
+        return null;
     }
 }

@@ -225,7 +225,7 @@ public partial class Guion : MonoBehaviour
         Jugador j = Jugador.I;
         if (Silencio.I) { if (Silencio.I.Activo) Silencio.I.Parar(); Silencio.I.EnPausa = false; }
         SonidoAmbiente.Mudo = false;
-        if (Narrador.I) Narrador.I.Barra("", "");
+        if (Narrador.I) Narrador.I.Barra("", "", -1f);
         QuitarSigilo();
         figuraFuera = false; pilladoFuera = false;
         if (j)
@@ -325,7 +325,7 @@ public partial class Guion : MonoBehaviour
             LimpiarMuerte();
             LimpiarSustos();
             LimpiarSalidasN4();
-            if (Narrador.I) { Narrador.I.Saltar(); Narrador.I.Barra("", ""); }
+            if (Narrador.I) { Narrador.I.Saltar(); Narrador.I.Barra("", "", -1f); }
             if (imitador) { imitador.transform.SetParent(null, true); imitador.SetActive(false); }
             if (policia) policia.SetActive(false);
             if (cochePolicia) cochePolicia.SetActive(false);

@@ -30,7 +30,7 @@ public partial class Guion : MonoBehaviour
         imit.Forma(0);
         imit.Velocidad(1f);
         imit.Animar("quieto", 0f);
-        SiluetaNegra(imitador.gameObject);
+        SiluetaNegra(imitador.gameObject, false);
 
         // De mancha a persona.
         yield return null;

@@ -40,6 +40,21 @@ public partial class Guion : MonoBehaviour
         // zones never block a spot.
         bool Libre(Vector3 bc, Vector3 semi) => !Physics.CheckBox(bc, semi, lado, ~0,
             QueryTriggerInteraction.Ignore);
+        // El suelo bajo p: rayo de 1.5 m por encima hasta 2.5 m por debajo, sin disparadores ni el jugador;
+        // solo vale si lo que toca está casi plano (no una pared ni un talud).
+        bool sy(Vector3 p, out Vector3 suelo)
+        {
+            suelo = p;
+            foreach (RaycastHit h in Physics.RaycastAll(p + Vector3.up * 1.5f, Vector3.down, 4f, ~0,
+                QueryTriggerInteraction.Ignore).OrderBy(q => q.distance))
+            {
+                if (h.collider.GetComponentInParent<Jugador>()) continue;
+                if (h.normal.y < 0.8f) return false;
+                suelo = h.point;
+                return true;
+            }
+            return false;
+        }
         Vector3 pie = new Vector3(tb.center.x, tb.min.y, tb.center.z);
         // The fixed seed gives the same sack and drum yaws on every load.
         var azar = new System.Random(77);
@@ -189,7 +204,7 @@ public partial class Guion : MonoBehaviour
 
     IEnumerator IntroYMenu(Menu menu)
     {
-        yield return IntroOrangeCube();
+        yield return IntroBrateVo();
         menu.MostrarPrincipal();
     }
 

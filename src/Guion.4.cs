@@ -213,7 +213,7 @@ public partial class Guion : MonoBehaviour
         yield return Tarea("Enciende el fogón", "Turn on the burner", "fogon_mando");
         Destroy(z3.gameObject); Sonar("linterna_clic", 0.7f);
         // 3) Hervir y echar el café
-        yield return Hervir(o, 4f, "Espera a que hierva", "Wait for it to boil");
+        yield return Hervir(o, 4f, "Espera a que hierva", "Wait for it to boil", false);
         cafe.activo = true; cafe.accionES = "Coger el café"; cafe.accionEN = "Take the coffee";
         yield return Tarea("Coge el café de la mesa de la cocina", "Take the coffee from the kitchen table", "cafe_cabana");
         Sostener(0.16f, cafe.transform);

@@ -297,6 +297,26 @@ public partial class Guion : MonoBehaviour
         imitador.transform.rotation = Quaternion.identity;
         yield return new WaitForSeconds(1.5f);
         yield return FinCinta(j);
+
+        // El bicho de pie a 1,25 m delante de los ojos, en el suelo del jugador y de cara a él.
+        void Colocar(Vector3 f)
+        {
+            f.Normalize();
+            Vector3 pie = cam.position + f * 1.25f;
+            pie.y = j.transform.position.y;
+            imitador.transform.SetPositionAndRotation(pie, Quaternion.LookRotation(-f, Vector3.up));
+        }
+        // Su cara: «sube» por encima del hueso de la cabeza; sin hueso, a 2 m de los pies.
+        Vector3 CaraBicho() => hueso ? hueso.position + imitador.transform.up * sube
+                                     : imitador.transform.position + Vector3.up * 2f;
+        // Adónde va su mano derecha (el IK), desde sus hombros y los ojos del jugador: el amago la
+        // echa atrás, junto a su costado; el pecho es la herida, bajo la cámara; fuera, recién sacada;
+        // alzada por encima del hombro, y el golpe cae sobre la cabeza.
+        Vector3 PuntoAmago() => ik.hombro.position - hacia * 0.25f + lateral * 0.15f - Vector3.up * 0.3f;
+        Vector3 PuntoPecho() => cam.position - Vector3.up * 0.38f - hacia * 0.1f;
+        Vector3 PuntoFuera() => cam.position - Vector3.up * 0.45f - hacia * 0.55f + lateral * 0.1f;
+        Vector3 PuntoAlzado() => ik.hombro.position + Vector3.up * 0.4f - hacia * 0.1f + lateral * 0.1f;
+        Vector3 PuntoGolpe() => cam.position + Vector3.up * 0.06f - hacia * 0.1f;
     }
 
     /// Arranca un capítulo: fundido, pantalla de carga, luz del momento y título.
@@ -341,6 +361,7 @@ public partial class Guion : MonoBehaviour
             ("Esa noche aprendí por qué el abuelo nunca vino a vernos.","That night, I learned why grandpa never came to see us.")};
         // The narrator pause happens only when a narrator exists.
         if (Narrador.I != null) { Narrador.I.ModoIntro(false);
+            D(sop[cap].Item1, sop[cap].Item2);
             yield return new WaitForSeconds(EXTRA_SUSTO); }
         yield return Fundido.I.Titulo(es, en, subES, subEN, 2f);
         yield return Fundido.I.A(0, 1.4f);
@@ -407,6 +428,21 @@ public partial class Guion : MonoBehaviour
                 }
             }
             yield return null;
+        }
+
+        // La línea de la compra: cuántas cosas van cogidas y lo que falta, en el orden de la lista.
+        // tES guarda el texto en español, que es por el que Tareas la cambia o la da por hecha.
+        void mostrar()
+        {
+            var faltaES = new List<string>();
+            var faltaEN = new List<string>();
+            foreach (var x in lista)
+                if (pend.ContainsKey(x.Item1)) { faltaES.Add(cortoES[x.Item1]); faltaEN.Add(cortoEN[x.Item1]); }
+            string cuenta = " (" + (total - pend.Count) + "/" + total + "): ";
+            string es = "Coge la compra" + cuenta + string.Join(", ", faltaES);
+            string en = "Grab the groceries" + cuenta + string.Join(", ", faltaEN);
+            if (tES == null) Tareas.I.Nueva(es, en); else Tareas.I.Cambiar(tES, es, en);
+            tES = es;
         }
     }
 }

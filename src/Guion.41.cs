@@ -195,6 +195,22 @@ public partial class Guion : MonoBehaviour
             t3 += Time.unscaledDeltaTime;
         }
         Destroy(go);
+
+        // Una parte del logo, de u0 a u1 a lo ancho de la textura, en su sitio dentro del logo entero
+        // (760 de ancho, centrado y con su centro a 30 por encima del medio de la pantalla).
+        RawImage Parte(string n, float u0, float u1)
+        {
+            RawImage ri = new GameObject(n, typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>();
+            ri.transform.SetParent(go.transform, false);
+            ri.texture = logo;
+            ri.uvRect = new Rect(u0, 0f, u1 - u0, 1f);
+            ri.raycastTarget = false;
+            RectTransform r = ri.rectTransform;
+            r.anchorMin = r.anchorMax = r.pivot = new Vector2(0.5f, 0.5f);
+            r.sizeDelta = new Vector2(760f * (u1 - u0), alto);
+            r.anchoredPosition = new Vector2(-380f + 760f * (u0 + u1) * 0.5f, 30f);
+            return ri;
+        }
     }
 
     // El susto: el imitador aparece delante de la cámara, grita y todo se funde a negro.
@@ -361,5 +377,9 @@ public partial class Guion : MonoBehaviour
         // ya en negro, se deja al imitador derecho
         imitador.transform.rotation = Quaternion.identity;
         yield return new WaitForSeconds(0.9f);
+
+        // El punto de la cara: subeCara por encima del hueso de la cabeza; sin hueso, a 2 m de los pies.
+        Vector3 AnclaCara() => hueso ? hueso.position + imitador.transform.up * subeCara
+                                     : imitador.transform.position + Vector3.up * 2f;
     }
 }

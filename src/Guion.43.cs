@@ -8,6 +8,10 @@ using UnityEngine.Rendering.Universal;
 
 public partial class Guion : MonoBehaviour
 {
+    // Lo que leen rv y rc: el guion, el hueso de la cabeza del bicho y cuánto sube la cara sobre él.
+    struct cy { public Guion agf; public Transform hueso; public float sube; }
+    struct bd { public Guion aei; public Transform hueso; public float sube; }
+
     private IEnumerator RemateFormaReal(int f)
     {
         cy s = new cy { agf = this };
@@ -395,4 +399,11 @@ public partial class Guion : MonoBehaviour
         if (armario) armario.SetActive(true);   // reaparece cerrada bajo el negro
         yield return new WaitForSeconds(1.2f);
     }
+
+    // La cara del bicho en el remate y en la trampilla: «sube» por encima del hueso de la cabeza;
+    // sin hueso, a 2 m de los pies. Se lee en cada llamada, así que sigue a la animación.
+    private static Vector3 rv(ref cy s) => s.hueso ? s.hueso.position + s.agf.imitador.transform.up * s.sube
+                                                  : s.agf.imitador.transform.position + Vector3.up * 2f;
+    private static Vector3 rc(ref bd s) => s.hueso ? s.hueso.position + s.aei.imitador.transform.up * s.sube
+                                                  : s.aei.imitador.transform.position + Vector3.up * 2f;
 }

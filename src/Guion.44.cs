@@ -131,11 +131,55 @@ public partial class Guion : MonoBehaviour
         Duke("perro_grunido", 0.55f);
     }
 
+    // La figura del abuelo (la última forma del imitador) de pie en «pie», vuelta hacia «mirar» y con
+    // ese clip; «negra», en silueta. Falso si no hay figura o si ya está en escena por otra cosa.
+    bool FiguraAbuelo(Vector3 pie, Vector3 mirar, bool negra, string clip)
+    {
+        if (!imitador || imitador.activeSelf) return false;
+        imitador.transform.SetParent(null, true);
+        imitador.SetActive(true);
+        if (imit) { imit.Forma(imit.formas.Length - 1); imit.Velocidad(1f); imit.Animar(clip, 0f); }
+        SiluetaNegra(imitador, negra);
+        Vector3 h = mirar - pie; h.y = 0f;
+        imitador.transform.SetPositionAndRotation(pie,
+            h.sqrMagnitude > 0.0001f ? Quaternion.LookRotation(h.normalized, Vector3.up) : imitador.transform.rotation);
+        figuraPropia = true;
+        return true;
+    }
+
+    // Quita la figura que puso FiguraAbuelo; la que está en escena por otra cosa no se toca.
+    void QuitarFigura()
+    {
+        if (!figuraPropia) return;
+        figuraPropia = false;
+        if (!imitador) return;
+        SiluetaNegra(imitador, false);
+        imitador.SetActive(false);
+    }
+
+    // Un relámpago de fuerza k (0 apagado, 1 pleno): la luz de fuera, su resplandor y la niebla aclarada.
+    void Relampago(float k, Light luz, Material resplandor, Color nieblaClara)
+    {
+        if (luz) luz.intensity = 8f * k;
+        if (resplandor) { Color c = resplandor.GetColor("_BaseColor"); c.a = k; resplandor.SetColor("_BaseColor", c); }
+        if (hayNieblaAntes) RenderSettings.fogColor = Color.Lerp(nieblaAntes, nieblaClara, k);
+    }
+
+    // La niebla vuelve al color que tenía antes del primer relámpago.
+    void NieblaComoAntes()
+    {
+        if (!hayNieblaAntes) return;
+        RenderSettings.fogColor = nieblaAntes;
+        hayNieblaAntes = false;
+    }
+
     // --- Tapiar las ventanas ---
     public class Ventanal
     {
-        public Zona zona;
+        public Interactuable zona;
         public GameObject grupo;
+        // El centro del hueco en el mundo y el eje del suelo que va de él hacia dentro de la casa.
+        public Vector3 centro, dentro;
         public List<Transform> tablas = new List<Transform>();
         public int puestas;
     }
@@ -187,4 +231,7 @@ public partial class Guion : MonoBehaviour
         }
         PruebaId = null; Soltar();
     }
+
+    // El texto de la tarea de tapiar con la cuenta de ventanas, «Tapia las ventanas (1/4)»; en inglés si «en».
+    static string Idt(bool en, int hechas, int total) => (en ? "Board up the windows (" : "Tapia las ventanas (") + hechas + "/" + total + ")";
 }

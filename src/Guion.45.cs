@@ -200,6 +200,41 @@ public partial class Guion : MonoBehaviour
         yield return Fundido.I.A(0, .8f);
         // The player is released only after the fade back in.
         j.Bloqueado = false;
+
+        // ¿Algún pino del bosque se cruza entre la cámara y el sitio? Se mira en planta, con los
+        // troncos a menos de 1,1 m de la línea y entre 1 m de la cámara y el sitio.
+        bool Obstruido(Vector3 desde, Vector3 hasta)
+        {
+            Vector3 linea = hasta - desde; linea.y = 0;
+            float largo = linea.magnitude; if (largo < .01f) return false;
+            linea /= largo;
+            foreach (Vector3 pino in arboles)
+            {
+                Vector3 q = pino - desde; q.y = 0;
+                float avance = Vector3.Dot(q, linea);
+                if (avance <= 1 || avance >= largo) continue;
+                if ((q - linea * avance).magnitude < 1.1f) return true;
+            }
+            return false;
+        }
+        // La cámara de la cinta en el fotograma f (con decimales, entre dos muestras): sitio, giro y
+        // zoom grabados; y la barra y el reloj del vídeo en ese punto.
+        void Mirar(float f)
+        {
+            int i0 = Mathf.Clamp(Mathf.FloorToInt(f), 0, P.Count - 1), i1 = Mathf.Min(i0 + 1, P.Count - 1);
+            float u = Mathf.Clamp01(f - i0);
+            tc.transform.SetPositionAndRotation(Vector3.Lerp(P[i0], P[i1], u), Quaternion.Slerp(R[i0], R[i1], u));
+            tc.fieldOfView = Mathf.Lerp(F[i0], F[i1], u);
+            Cinta.Progreso = Mathf.Clamp01(f / (P.Count - 1)); Cinta.Reloj = Mathf.Max(0, f) * .05f;
+        }
+        // Los ojos del abuelo siguen a la cámara: en el fotograma f está vuelto hacia donde ella estaba.
+        void Ojos(float f)
+        {
+            if (!imitador || !donde) return;
+            int i0 = Mathf.Clamp(Mathf.FloorToInt(f), 0, P.Count - 1), i1 = Mathf.Min(i0 + 1, P.Count - 1);
+            Vector3 h = Vector3.Lerp(P[i0], P[i1], Mathf.Clamp01(f - i0)) - p; h.y = 0;
+            if (h.sqrMagnitude > .01f) imitador.transform.rotation = Quaternion.LookRotation(h.normalized, Vector3.up);
+        }
     }
 
     IEnumerator VolverConPasos() // de vuelta a la cabaña, con pasos detrás
@@ -236,5 +271,10 @@ public partial class Guion : MonoBehaviour
         Debug.Log("[Vuelta] de vuelta a los " + (Time.time - t0).ToString("0.0") + " s en " + j.transform.position.ToString("0.0") + " (porche " + Distancia(puntoPorche).ToString("0.0") + " m, dentro " + DentroCasa() + ", bajo techo " + BajoTecho() + ")");
         // La tarea de volver se da por hecha.
         Tareas.I.Hecha("Vuelve a la cabaña (F: linterna)");
+
+        // Distancia en planta del jugador a la puerta de atrás.
+        float DistanciaTrasera(Vector3 puerta) { Vector3 v = puerta - j.transform.position; v.y = 0; return v.magnitude; }
+        // ¿Ha pasado ya la fachada del porche? Delante de ella y cerca de la casa (en casaV).
+        bool PasaFachada() => casaV.Contains(j.transform.position) && Vector3.Dot(j.transform.position - cb.center, ejeP) > medioP;
     }
 }

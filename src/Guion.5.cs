@@ -42,6 +42,13 @@ public partial class Guion : MonoBehaviour
                 // c0 is the wall face on side s: the axis position plus or minus the half
                 // thickness. The cornice projects 30 mm out from it.
                 float c0 = huecos[i].Item2 + s * huecos[i].Item7, c1 = c0 + s * 0.016f;
+                // Un listón del marco: de a0 a a1 a lo largo del muro y de z0 a z1 de alto, de la cara del
+                // muro (c0) a 16 mm fuera (c1).
+                void Liston(string n, float a0, float a1, float z0, float z1)
+                {
+                    if (huecos[i].Item1 == 'x') CajaB(n, a0, c0, z0, a1, c1, z1, marco, 0.004f, 1f, false);
+                    else CajaB(n, c0, a0, z0, c1, a1, z1, marco, 0.004f, 1f, false);
+                }
                 // The jambs overlap the opening by 5 mm, and the lintel runs 25 mm past the outer
                 // edge of each jamb.
                 Liston("Jamba", huecos[i].Item3 - 0.075f, huecos[i].Item3 + 0.005f,
@@ -81,6 +88,13 @@ public partial class Guion : MonoBehaviour
             // side.
             float c0 = ventanas[i].Item2 + ventanas[i].Item7 * 0.25f / 2f, c1 = c0 + ventanas[i].Item7 * 0.016f;
             float anc = 0.06f;       // ancho del marco
+            // Una moldura de la ventana, como el listón de las puertas; vuelo la saca aún más del muro.
+            void Moldura(string n, float a0, float a1, float z0, float z1, float vuelo = 0f)
+            {
+                float c2 = c1 + ventanas[i].Item7 * vuelo;
+                if (ventanas[i].Item1 == 'x') CajaB(n, a0, c0, z0, a1, c2, z1, marco, 0.003f, 1f, false);
+                else CajaB(n, c0, a0, z0, c2, a1, z1, marco, 0.003f, 1f, false);
+            }
             Moldura("Tapajuntas", ventanas[i].Item3 - anc, ventanas[i].Item3 + 0.004f,
                ventanas[i].Item5 - 0.010f, ventanas[i].Item6 + 0.004f);
             Moldura("Tapajuntas", ventanas[i].Item4 - 0.004f, ventanas[i].Item4 + anc,
@@ -96,6 +110,24 @@ public partial class Guion : MonoBehaviour
         }
         // --- Vigas de madera vista a lo largo de los ejes de los muros, cortadas en los huecos de puerta ---
         float EJ_FACHADA = 0.250f;
+        // Una viga junto a la cara de un muro (pos, en el eje del muro), 12 cm hacia lado, de desde a hasta y a la
+        // altura de las transversales; cortes son pares de bordes (los huecos de puerta) donde no hay viga.
+        void VigaEje(char eje, float pos, int lado, float desde, float hasta, float[] cortes)
+        {
+            void Tramo(float a, float b)
+            {
+                if (b - a < 0.05f) return;
+                if (eje == 'x') CajaB("Viga_muro", a, pos, 2.670f, b, pos + lado * 0.12f, 2.805f, viga, 0.012f, 1f, false);
+                else CajaB("Viga_muro", pos, a, 2.670f, pos + lado * 0.12f, b, 2.805f, viga, 0.012f, 1f, false);
+            }
+            float ini = desde;
+            for (int k = 0; k + 1 < cortes.Length; k += 2)
+            {
+                Tramo(ini, Mathf.Min(cortes[k], hasta));
+                ini = Mathf.Max(ini, cortes[k + 1]);
+            }
+            Tramo(ini, hasta);
+        }
         float EJ_HABITACION_TRASTERO = 5.875f, EJ_COCINA_BANO = 6.125f, EJ_PORCHE_CUARTO = 11.75f, EJ_COCINA_PASILLO= 8.75f;
         // The gap pairs repeat the a and b edges of the door openings in huecos. Moving a door
         // means changing both tables.
@@ -349,7 +381,7 @@ public partial class Guion : MonoBehaviour
             for (int di = 0; di < 3; di++) if (tam[di] < 0.001f)
             { cLoc[di] = mfSuelo.sharedMesh.bounds.center[di]; tam[di] = mfSuelo.sharedMesh.bounds.size[di]; }
             cajaL = new Bounds(cLoc, tam);
-            Mesh mTramo = Malla.CajaComo(mfSuelo.sharedMesh, cajaL);
+            Mesh mTramo = Malla.CajaComo(mfSuelo.sharedMesh, cajaL, Vector3.zero);
             GameObject tramo = new GameObject("Suelo_a_" + (partesEsc++));
             tramo.transform.SetParent(rampa.parent, false);
             tramo.transform.SetPositionAndRotation(rampa.position, rampa.rotation);

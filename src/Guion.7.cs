@@ -176,6 +176,13 @@ public partial class Guion : MonoBehaviour
         Debug.Log("[Extras] caseta de la ducha en " + pos);
     }
 
+    // Un tubo recto de largo l con su centro en lp (local de padre), tumbado según los ángulos giro; de pie si son cero.
+    static void Tubo(string n, Vector3 lp, float l, Vector3 giro, float r, Transform padre, Material m)
+    {
+        Vector3 medio = Quaternion.Euler(giro) * Vector3.up * (l * 0.5f);
+        TuboEntre(padre, n, lp - medio, lp + medio, r, m);
+    }
+
     // -------------------------------------------------------------------------------------
     // Las mejoras de lo que ya estaba: la cinta, lo que gira hecho en el torno y un
     // fregadero que es un fregadero.

@@ -9,8 +9,6 @@ using Random = UnityEngine.Random;
 
 public partial class Guion : MonoBehaviour
 {
-    public Transform puntoPorche;
-
     // --------- FONDO DEL MENU ---------
 
     public bool FondoMenu(bool on)

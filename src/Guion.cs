@@ -53,8 +53,8 @@ public partial class Guion : MonoBehaviour
     const string T_ESCOPETA = "Opcional: coge la escopeta del abuelo (encima de la chimenea)";
     public static Vector3 EscPos, EscRot;
     public static float EscLargo, EscLuz;
-    static readonly string[] FINAL_ES;
-    static readonly string[] FINAL_EN;
+    static readonly string[] FINAL_ES = { "La carretera", "La escopeta", "La cinta", "El agente" };
+    static readonly string[] FINAL_EN = { "The Road", "The Shotgun", "The Tape", "The Officer" };
     bool figuraFuera;
     Light luzFigura;
     public static float CintaLuzCara, CintaDistancia;
@@ -90,8 +90,8 @@ public partial class Guion : MonoBehaviour
     public static bool EsperandoPista;
     /// <summary>Capítulo elegido en el menú (-1 si no se eligió)</summary>
     public static int ForzarCapitulo = -1;
-    /// <summary>PRUEBAS: intensidad de la luz del Sol y la Luna en esta noche. -1 déjala tal como la deja el ciclo</summary>
-    public static float PruebaLuz = -1f;
+    /// <summary>PRUEBAS: intensidad de la luz del Sol y la Luna en esta noche. 1 déjala tal como la deja el ciclo</summary>
+    public static float PruebaLuz = 1f;
     public static string PruebaId = "";
     public static Transform PruebaSitio;
     string ultimoUsado = "";
@@ -201,7 +201,7 @@ public partial class Guion : MonoBehaviour
     GameObject camisaBasura;
     Light luzCabina;
     static bool introHecha;
-    public static float PruebaCristal = -1f;
+    public static float PruebaCristal = 0.12f;
     GameObject llaveMancha;
 
     Transform cocinaT;

@@ -10,6 +10,6 @@ public class PapelSuelto : Coleccionable
     {
         // Ignored while there is no viewer or it is already showing something.
         if (!Visor.I || Visor.I.Mirando) return;
-        Visor.I.Mostrar(this, Idioma.Ingles ? textoEN : textoES);
+        Visor.I.Mostrar(this, Idioma.Ingles ? textoEN : textoES, null);
     }
 }

@@ -1,0 +1,49 @@
+using System;
+using System.IO;
+using System.Linq;
+using StandIn;
+using UnityEngine;
+using UnityEngine.InputSystem;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>Arranca el juego como lo hace Main, cada prueba con sus preferencias en blanco.</summary>
+public abstract class ConJuego : IDisposable
+{
+    protected ConJuego()
+    {
+        var dir = Path.Combine(Path.GetTempPath(), "juego-pruebas-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        Environment.SetEnvironmentVariable("STANDIN_DATA_PATH", dir);
+        Host.Reset();
+    }
+
+    public void Dispose() => Host.Reset();
+
+    protected static void Arrancar() => Host.Boot(Inicio.MontarEscena);
+    protected static string Pantalla() => string.Join("\n", Host.Screen());
+
+    /// <summary>Deja correr el juego hasta que aparece el texto (o se acaba el tiempo).</summary>
+    protected static bool Esperar(string texto, float segundos = 40f)
+    {
+        for (float t = 0; t < segundos; t += 0.5f)
+        {
+            if (Host.Screen().Any(s => s.Contains(texto))) return true;
+            Host.Wait(0.5f);
+        }
+        return false;
+    }
+}
+
+public class MenuPruebas : ConJuego
+{
+    [Fact]
+    public void LaIntroLlevaAlMenuPrincipal()
+    {
+        Arrancar();
+        Assert.True(Esperar("NUEVA CINTA"), Pantalla());
+        Assert.True(Menu.EnMenu);
+        Assert.Contains("OPCIONES", Pantalla());
+    }
+}
