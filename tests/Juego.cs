@@ -11,17 +11,25 @@ using Xunit;
 /// <summary>Arranca el juego como lo hace Main, cada prueba con sus preferencias en blanco.</summary>
 public abstract class ConJuego : IDisposable
 {
+    readonly string dir;
+
     protected ConJuego()
     {
-        var dir = Path.Combine(Path.GetTempPath(), "juego-pruebas-" + Guid.NewGuid().ToString("N"));
+        dir = Path.Combine(Path.GetTempPath(), "juego-pruebas-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(dir);
         Environment.SetEnvironmentVariable("STANDIN_DATA_PATH", dir);
         Host.Reset();
+        // Lo estático que el juego no reinicia al arrancar (un proceso por partida): Prueba y las teclas leídas.
+        Prueba.Limpiar(); Prueba.Activa = false;
+        typeof(Teclas).GetField("cargado", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, false);
     }
 
-    public void Dispose() => Host.Reset();
+    public void Dispose() { Host.Reset(); try { Directory.Delete(dir, true); } catch (IOException) { } }
 
     protected static void Arrancar() => Host.Boot(Inicio.MontarEscena);
+    /// <summary>Arranca y espera al menú principal.</summary>
+    protected static void AlMenu() { Arrancar(); Assert.True(Esperar("NUEVA CINTA"), Pantalla()); }
+    protected static void Pulsar(params Key[] teclas) { foreach (var k in teclas) Host.Press(k); }
     protected static string Pantalla() => string.Join("\n", Host.Screen());
 
     /// <summary>Deja correr el juego hasta que aparece el texto (o se acaba el tiempo).</summary>
