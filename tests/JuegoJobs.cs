@@ -54,7 +54,20 @@ public class JuegoJobs : ConJuego
         Assert.True(Esperar("DÍA 1") && Ve("La llegada"), Pantalla());
         Assert.True(Esperar("- Busca la llave bajo el tocón"), Pantalla());
         Assert.False(Jugador.I.Bloqueado);
+        Assert.True(RenderSettings.ambientLight.r > 0f, "luz ambiente " + RenderSettings.ambientLight);
         Assert.Empty(fallos);
+    }
+
+    [Fact]
+    public void ContinuarRebobinaHastaElPuntoYDevuelveElMando()
+    {
+        PlayerPrefs.SetInt("ti_cp_cap", 0); PlayerPrefs.SetInt("ti_cp_n", 1);
+        Jugar(() => Poner<Interactuable>("Llave", new Vector3(3f, 0.15f, 4f), 0.3f, i => i.id = "llave"), "REBOBINANDO");
+        Assert.True(PuntoGuardado.Rebobinando && Prueba.Activa, Pantalla());
+        for (int i = 0; i < 120 && PuntoGuardado.Rebobinando; i++) Host.Wait(0.5f);
+        Assert.True(PuntoGuardado.Hechas >= 1 && PuntoGuardado.Objetivo == -1 && !Prueba.Activa, "hechas " + PuntoGuardado.Hechas);
+        Assert.False(Ve("REBOBINANDO"), Pantalla());
+        Assert.True(Esperar("Entra en la cabaña", 10f), Pantalla());
     }
 
     [Fact]
