@@ -49,7 +49,12 @@ public class MenuPruebas : ConJuego
     [Fact]
     public void LaIntroLlevaAlMenuPrincipal()
     {
+        var log = new System.Collections.Generic.List<string>();
+        Application.logMessageReceived += (c, s, t) => log.Add(c);
         Arrancar();
+        Host.Wait(1f);
+        Assert.False(Menu.EnMenu);
+        Assert.Contains(log, l => l.StartsWith("[Intro]"));
         Assert.True(Esperar("NUEVA CINTA"), Pantalla());
         Assert.True(Menu.EnMenu);
         Assert.Contains("OPCIONES", Pantalla());

@@ -15,7 +15,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction> oyentes = new List<UnityAction>();
         public void AddListener(UnityAction call) => oyentes.Add(call);
-        public void RemoveListener(UnityAction call) => oyentes.Remove(call);
         public void Invoke() { foreach (var o in oyentes.ToArray()) o(); }
     }
 
@@ -24,7 +23,6 @@ namespace UnityEngine.Events
     {
         readonly List<UnityAction<T0>> oyentes = new List<UnityAction<T0>>();
         public void AddListener(UnityAction<T0> call) => oyentes.Add(call);
-        public void RemoveListener(UnityAction<T0> call) => oyentes.Remove(call);
         public void Invoke(T0 arg0) { foreach (var o in oyentes.ToArray()) o(arg0); }
     }
 }
