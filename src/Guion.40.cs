@@ -306,9 +306,7 @@ public partial class Guion : MonoBehaviour
             pie.y = j.transform.position.y;
             imitador.transform.SetPositionAndRotation(pie, Quaternion.LookRotation(-f, Vector3.up));
         }
-        // Su cara: «sube» por encima del hueso de la cabeza; sin hueso, a 2 m de los pies.
-        Vector3 CaraBicho() => hueso ? hueso.position + imitador.transform.up * sube
-                                     : imitador.transform.position + Vector3.up * 2f;
+        Vector3 CaraBicho() => CaraSobre(hueso, sube);
         // Adónde va su mano derecha (el IK), desde sus hombros y los ojos del jugador: el amago la
         // echa atrás, junto a su costado; el pecho es la herida, bajo la cámara; fuera, recién sacada;
         // alzada por encima del hombro, y el golpe cae sobre la cabeza.

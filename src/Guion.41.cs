@@ -378,8 +378,6 @@ public partial class Guion : MonoBehaviour
         imitador.transform.rotation = Quaternion.identity;
         yield return new WaitForSeconds(0.9f);
 
-        // El punto de la cara: subeCara por encima del hueso de la cabeza; sin hueso, a 2 m de los pies.
-        Vector3 AnclaCara() => hueso ? hueso.position + imitador.transform.up * subeCara
-                                     : imitador.transform.position + Vector3.up * 2f;
+        Vector3 AnclaCara() => CaraSobre(hueso, subeCara);
     }
 }

@@ -400,10 +400,11 @@ public partial class Guion : MonoBehaviour
         yield return new WaitForSeconds(1.2f);
     }
 
-    // La cara del bicho en el remate y en la trampilla: «sube» por encima del hueso de la cabeza;
-    // sin hueso, a 2 m de los pies. Se lee en cada llamada, así que sigue a la animación.
-    private static Vector3 rv(ref cy s) => s.hueso ? s.hueso.position + s.agf.imitador.transform.up * s.sube
-                                                  : s.agf.imitador.transform.position + Vector3.up * 2f;
-    private static Vector3 rc(ref bd s) => s.hueso ? s.hueso.position + s.aei.imitador.transform.up * s.sube
-                                                  : s.aei.imitador.transform.position + Vector3.up * 2f;
+    // La cara del bicho: «sube» por encima del hueso de la cabeza; sin hueso, a 2 m de los pies.
+    // Se lee en cada llamada, así que sigue a la animación.
+    Vector3 CaraSobre(Transform hueso, float sube) => hueso ? hueso.position + imitador.transform.up * sube
+                                                           : imitador.transform.position + Vector3.up * 2f;
+    // La cara en el remate y en la trampilla.
+    private static Vector3 rv(ref cy s) => s.agf.CaraSobre(s.hueso, s.sube);
+    private static Vector3 rc(ref bd s) => s.aei.CaraSobre(s.hueso, s.sube);
 }
