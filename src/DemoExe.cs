@@ -82,10 +82,11 @@ public class DemoExe : MonoBehaviour
         // Esperar a que el juego llegue al menú, no un tiempo fijo (como mucho 30 s).
         {
             float w = 0;
-            // Counts unscaled time so timeScale cannot stall the wait. After 30 s it carries on
-            // anyway and logs the failure.
+            // Counts unscaled time so timeScale cannot stall the wait. After 30 s it logs the
+            // failure and carries on, or quits when there is no menu at all.
             while ((!Menu.I || !Menu.EnMenu) && w < 30f) { w += Time.unscaledDeltaTime; yield return null; }
             L(Menu.I && Menu.EnMenu ? "menú principal a la vista" : "!! el menú no aparece");
+            if (!Menu.I) { Application.Quit(); yield break; }
         }
         yield return new WaitForSecondsRealtime(4f);
         yield return Foto("menu");
