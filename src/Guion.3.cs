@@ -350,9 +350,12 @@ public partial class Guion : MonoBehaviour
         // Plato y vaso sobre la mesa de la cocina, en el sitio que calculamos antes (frente a la silla)
         platoGO.SetActive(true); SobreSitio(platoGO, sitioPlato);
         vasoGO.SetActive(true);
+        Vector3 alPlato = sitioPlato - bm.center; alPlato.y = 0;
+        if (alPlato == Vector3.zero) alPlato = Vector3.forward;
+        alPlato.Normalize();
         SobreSitio(vasoGO,
-            sitioPlato + Vector3.Cross(Vector3.up, (sitioPlato - bm.center).normalized) * 0.19f
-                + (bm.center - sitioPlato).normalized * 0.06f);
+            sitioPlato + Vector3.Cross(Vector3.up, alPlato) * 0.19f
+                - alPlato * 0.06f);
 
         // Servir las alubias en el plato
         var zps = ZonaViva("Plato_servir", sitioPlato + Vector3.up * 0.06f, new Vector3(0.45f, 0.3f, 0.45f), null, "servir",
