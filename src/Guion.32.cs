@@ -67,6 +67,7 @@ public partial class Guion : MonoBehaviour
         // A fixed seed keeps the plank tilts the same on every run.
         System.Random r = new System.Random(64);
         var usadas = new List<GameObject>();
+        var nuevas = new List<GameObject>();
         foreach (GameObject g in tablasVentanas)
         {
             if (!g) continue;
@@ -116,7 +117,7 @@ public partial class Guion : MonoBehaviour
             }
             nv.centro = new Vector3(c.x, bajo + alto * 0.5f, c.z);
             // Generated groups start hidden. Each plank is shown only when it is nailed.
-            grupo.SetActive(false);
+            nuevas.Add(grupo);
             ventanales.Add(nv);
             usadas.Add(grupo);
         }
@@ -146,6 +147,8 @@ public partial class Guion : MonoBehaviour
                 c.transform.SetParent(t, true);
             }
         }
+
+        foreach (GameObject g in nuevas) g.SetActive(false);
 
         for (int i = 0; i < ventanales.Count; i++)
         {
