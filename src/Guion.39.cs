@@ -113,7 +113,7 @@ public partial class Guion : MonoBehaviour
         nota.transform.position = impacto.point + impacto.normal * 0.006f;
         nota.transform.rotation = Quaternion.LookRotation(-impacto.normal, Vector3.up)
             * Quaternion.Euler(0f, 0f, -4f);   // un pelín torcida: la clava a mano
-        nota.transform.localScale = new Vector3(0.15f, 0.2f, 1f);
+        nota.transform.localScale = new Vector3(0.15f, 0.2f, 0.004f);
         nota.GetComponent<Renderer>().sharedMaterial = mPapel;
         BoxCollider bc = nota.AddComponent<BoxCollider>();
         bc.size = new Vector3(1.6f, 1.4f, 0.4f);
