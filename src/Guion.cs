@@ -435,6 +435,7 @@ public partial class Guion : MonoBehaviour
         var luz = new GameObject("Luz_farol_porche").AddComponent<Light>();
         luz.transform.SetParent(raizAmb, true);
         luz.transform.position = cuelga + hAfuera * 0.12f;
+        luz.transform.rotation = Quaternion.LookRotation(hAfuera + Vector3.down);
         luz.type = LightType.Spot;
         luz.color = new Color(1f, 0.66f, 0.36f);
         luz.range = 5.5f;
