@@ -202,6 +202,7 @@ public class Jugador : MonoBehaviour
         if (SoloMirar)                       // tumbado o escondido: miro, no camino
         {
             Corriendo = false;
+            Ruido = Mathf.MoveTowards(Ruido, 0, Time.deltaTime * 2.5f);
             camara.localRotation = Quaternion.Euler(pitch, 0, 0);
             return;
         }
