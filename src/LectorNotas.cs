@@ -71,9 +71,8 @@ public class LectorNotas : MonoBehaviour
         }
         pieTexto.gameObject.SetActive(true);
         pieTexto.text = pie;
-        // Taking the text's sibling index pushes the text one place later, so the dark panel draws
-        // behind it.
-        if (piePanel) { piePanel.SetActive(true); piePanel.transform.SetSiblingIndex(pieTexto.transform.GetSiblingIndex()); }   // debajo del texto
+        // The panel takes the place just before the text, so the dark panel draws behind it.
+        if (piePanel) { piePanel.SetActive(true); int i = pieTexto.transform.GetSiblingIndex(); if (piePanel.transform.GetSiblingIndex() < i) i--; piePanel.transform.SetSiblingIndex(i); }   // debajo del texto
         // Photo mode reuses the text box with empty text. The close callback restores what was
         // hidden before it runs the caller's one.
         Abrir("", () =>
