@@ -20,6 +20,6 @@ public class LuzEnMano : MonoBehaviour
 				if (s.name == "Linterna") { lin = s; break; }
 		}
 		// Without a linterna this light stays off.
-		if (l) l.enabled = lin && lin.enabled;            // sigue a la linterna
+		if (l) l.enabled = lin && lin.isActiveAndEnabled; // sigue a la linterna
 	}
 }
