@@ -22,7 +22,7 @@ public class Personaje : MonoBehaviour
     /// <summary>Saca la forma i (y guarda las demás), y le pone su animación.</summary>
     public void Forma(int i)
     {
-        if (formas == null) return;
+        if (formas == null || formas.Length == 0) return;
         // An index out of range picks the first or last form.
         Actual = Mathf.Clamp(i, 0, formas.Length - 1);
         for (int f = 0; f < formas.Length; f++)
