@@ -185,6 +185,26 @@ public class JuegoJobs : ConJuego
     }
 
     [Fact]
+    public void SinMallaQueVerLaFotoSeAbreEnElLectorConSuPieSobreElFondo()
+    {
+        Jugar(() =>
+        {
+            var g = new GameObject("Foto_suelta");
+            g.transform.position = Delante;
+            g.AddComponent<BoxCollider>().size = Vector3.one * 0.3f;
+            var c = g.AddComponent<Coleccionable>();
+            c.id = "col_foto1"; c.accionES = "Mirar"; c.textoES = "El abuelo en el porche."; c.textoEN = "Grandpa on the porch.";
+        });
+        Pulsar(Key.E);
+        Host.Wait(0.5f);
+        Assert.True(LectorNotas.Abierto && Ve("El abuelo en el porche."), Pantalla());
+        // La primera vez el fondo oscuro ya se creó antes que el pie: tiene que quedar detrás.
+        var panel = GameObject.Find("PiePanel").transform;
+        var pie = panel.parent.GetComponentsInChildren<TMP_Text>().Single(t => t.text.StartsWith("El abuelo"));
+        Assert.True(panel.GetSiblingIndex() < pie.transform.GetSiblingIndex());
+    }
+
+    [Fact]
     public void LaPuertaSeAbreYSeCierra()
     {
         Puerta p = null;
@@ -219,6 +239,7 @@ public class JuegoJobs : ConJuego
             gen.ayuda = Ui<TextMeshProUGUI>("Ayuda", gen.grupoBarra.transform);
         });
         Assert.True(Ve("E   Arrancar"), Pantalla());
+        gen.id = "generador_prueba";
         Pulsar(Key.E);
         Host.Wait(0.5f);
         Assert.True(Ve("Clic para tirar de la cuerda") && Jugador.I.Bloqueado, Pantalla());
@@ -230,8 +251,20 @@ public class JuegoJobs : ConJuego
         Assert.True(gen.barra.fillAmount > 0.5f && !gen.Funciona);
         for (int i = 0; i < 4 && !gen.Funciona; i++) Pulsar(Key.E);
         Assert.True(gen.Funciona && !Jugador.I.Bloqueado);
+        Assert.Equal("generador_prueba", Interactuable.UltimoId);   // el arranque cuenta como uso: el guion lo espera
         Host.Wait(1f);
         Assert.False(Ve("Clic para tirar") || Ve("Arrancar"), Pantalla());
+    }
+
+    [Fact]
+    public void AlEsconderseTrasAndarElRuidoSeApaga()
+    {
+        Jugar();
+        Host.Hold(Key.W, 1f);
+        Assert.True(Jugador.I.Ruido > 0.4f, Jugador.I.Ruido.ToString());
+        Jugador.I.SoloMirar = true;               // tumbado o escondido, como lo pone el guion
+        Host.Wait(1f);
+        Assert.Equal(0f, Jugador.I.Ruido);
     }
 
     [Fact]
