@@ -8,13 +8,13 @@ using UnityEngine.Rendering.Universal;
 
 public partial class Guion : MonoBehaviour
 {
-    // Lo que leen rv y rc: el guion, el hueso de la cabeza del bicho y cuánto sube la cara sobre él.
-    struct cy { public Guion agf; public Transform hueso; public float sube; }
-    struct bd { public Guion aei; public Transform hueso; public float sube; }
+    // Lo que leen PuntoCaraRemate y PuntoCaraTrampilla: el guion, el hueso de la cabeza del bicho y cuánto sube la cara sobre él.
+    struct CaraRemate { public Guion guion; public Transform hueso; public float sube; }
+    struct CaraTrampilla { public Guion guion; public Transform hueso; public float sube; }
 
     private IEnumerator RemateFormaReal(int f)
     {
-        cy s = new cy { agf = this };
+        CaraRemate s = new CaraRemate { guion = this };
         if (!imitador || !imit || imit.formas == null || imit.formas.Length == 0 || !imit.formas[0]
             || !camaraTripode || !puertaEntrada || !puntoPorche) yield break;
 
@@ -173,7 +173,7 @@ public partial class Guion : MonoBehaviour
 
         s.hueso = Cabeza(imitador);
         s.sube = SubeCaraDe(s.hueso);
-        Vector3 cara = rv(ref s);
+        Vector3 cara = PuntoCaraRemate(ref s);
 
         // ---- la cámara del trípode ----
         Vector3 camPos = piePt + mira * distRem;
@@ -230,7 +230,7 @@ public partial class Guion : MonoBehaviour
             if (clip == "remate_cabeza" && !sonado && a > 0.62f)
             {
                 sonado = true;
-                SonarEn("crujido_3", rv(ref s), 1f);
+                SonarEn("crujido_3", PuntoCaraRemate(ref s), 1f);
                 Sonar("golpe_grave", 0.55f);
                 StartCoroutine(Tiron(0.3f, 0.1f));
             }
@@ -247,11 +247,11 @@ public partial class Guion : MonoBehaviour
                     if (!sonado)
                     {
                         sonado = true;
-                        SonarEn("crujido_2", rv(ref s), 1f);
+                        SonarEn("crujido_2", PuntoCaraRemate(ref s), 1f);
                     }
                 }
                 else sonado = false;
-                Quaternion haciaCara = Quaternion.LookRotation(rv(ref s) + Vector3.down * 0.35f - camTrip.transform.position);
+                Quaternion haciaCara = Quaternion.LookRotation(PuntoCaraRemate(ref s) + Vector3.down * 0.35f - camTrip.transform.position);
                 camTrip.transform.rotation = Quaternion.Slerp(camTrip.transform.rotation, haciaCara, Time.deltaTime * 3f);
             }
             if (Prueba.Activa && !avisado && a > (clip == "remate_cabeza" ? 1.05f : 0.9f))
@@ -284,7 +284,7 @@ public partial class Guion : MonoBehaviour
     // ===================================================================
     private IEnumerator SustoTrampilla()
     {
-        bd s = new bd { aei = this };
+        CaraTrampilla s = new CaraTrampilla { guion = this };
         Jugador jug = Jugador.I;
         Transform cam = jug.camara;
         Camera camJ = cam.GetComponent<Camera>();
@@ -343,18 +343,18 @@ public partial class Guion : MonoBehaviour
         s.hueso = Cabeza(imitador);
         s.sube = SubeCaraDe(s.hueso);
         // Encaje: la CARA (no la cabeza) a 72 cm, mirando y a tiro; ojos a su altura de grito
-        imitador.transform.position += cam.position + haciaCuarto * 0.72f - Vector3.up * 0.04f - rc(ref s);
-        Vector3 aVistaE = cam.position - rc(ref s); aVistaE.y = 0f;
+        imitador.transform.position += cam.position + haciaCuarto * 0.72f - Vector3.up * 0.04f - PuntoCaraTrampilla(ref s);
+        Vector3 aVistaE = cam.position - PuntoCaraTrampilla(ref s); aVistaE.y = 0f;
         // Yaws around that same point so it stays put. This is skipped when the camera is almost
         // directly above it.
         if (aVistaE.sqrMagnitude > 1e-5f)
-            imitador.transform.RotateAround(rc(ref s), Vector3.up, Vector3.SignedAngle(imitador.transform.forward, aVistaE, Vector3.up));
+            imitador.transform.RotateAround(PuntoCaraTrampilla(ref s), Vector3.up, Vector3.SignedAngle(imitador.transform.forward, aVistaE, Vector3.up));
         Light luzS = LuzDeSusto(cam, 1.1f); luzS.enabled = false;
         if (ec) ec.factor = 1.12f;
         Quaternion rotCamE = cam.rotation;
         for (float a = 0f; a < 0.7f; a += Time.deltaTime)
         {
-            cam.rotation = Quaternion.Slerp(rotCamE, Quaternion.LookRotation(rc(ref s) - cam.position), Mathf.SmoothStep(0f, 1f, a / 0.7f));
+            cam.rotation = Quaternion.Slerp(rotCamE, Quaternion.LookRotation(PuntoCaraTrampilla(ref s) - cam.position), Mathf.SmoothStep(0f, 1f, a / 0.7f));
             // The light switches on 0.45 s into the 0.7 s turn.
             if (a > 0.45f) luzS.enabled = true;
             yield return null;
@@ -367,7 +367,7 @@ public partial class Guion : MonoBehaviour
         {
             // The factor ramps from 1 to 1.4 over 0.2 s and then holds.
             if (ec) ec.factor = 1f + 0.4f * Mathf.SmoothStep(0f, 1f, a / 0.2f);
-            cam.rotation = Quaternion.Slerp(cam.rotation, Quaternion.LookRotation(rc(ref s) - cam.position), Time.deltaTime * 25f);
+            cam.rotation = Quaternion.Slerp(cam.rotation, Quaternion.LookRotation(PuntoCaraTrampilla(ref s) - cam.position), Time.deltaTime * 25f);
             // FOV drops to 74% within 0.1 s, for example 60 to 44.4.
             camJ.fieldOfView = Mathf.Lerp(fov0, fov0 * 0.74f, Mathf.SmoothStep(0f, 1f, Mathf.Clamp01(a / 0.1f)));
             cam.localPosition = loc0 + Random.insideUnitSphere * 0.014f;
@@ -376,7 +376,7 @@ public partial class Guion : MonoBehaviour
         }
         for (float a = 0f; a < 0.15f; a += Time.deltaTime)
         {
-            Vector3 hacia = cam.position + cam.forward * 0.1f - rc(ref s);
+            Vector3 hacia = cam.position + cam.forward * 0.1f - PuntoCaraTrampilla(ref s);
             // Closes the remaining gap in proportion to the time left, so it reaches 10 cm in
             // front of the camera as the 0.15 s ends. The 0.01 floor avoids dividing by zero or a
             // negative.
@@ -405,6 +405,6 @@ public partial class Guion : MonoBehaviour
     Vector3 CaraSobre(Transform hueso, float sube) => hueso ? hueso.position + imitador.transform.up * sube
                                                            : imitador.transform.position + Vector3.up * 2f;
     // La cara en el remate y en la trampilla.
-    private static Vector3 rv(ref cy s) => s.agf.CaraSobre(s.hueso, s.sube);
-    private static Vector3 rc(ref bd s) => s.aei.CaraSobre(s.hueso, s.sube);
+    private static Vector3 PuntoCaraRemate(ref CaraRemate s) => s.guion.CaraSobre(s.hueso, s.sube);
+    private static Vector3 PuntoCaraTrampilla(ref CaraTrampilla s) => s.guion.CaraSobre(s.hueso, s.sube);
 }
