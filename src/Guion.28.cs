@@ -20,7 +20,7 @@ public partial class Guion : MonoBehaviour
         Physics.SyncTransforms();
     }
 
-    static string D13V(Vector3 v)
+    static string TextoVector(Vector3 v)
     {
         // The invariant culture always writes a dot as the decimal mark, so commas separate only
         // the components.
@@ -29,13 +29,13 @@ public partial class Guion : MonoBehaviour
                v.z.ToString("F2", CultureInfo.InvariantCulture);
     }
 
-    static void D13Foto(string n, Vector3 ojo, Vector3 mira, int linterna = 1)
+    static void FotoDetalle(string n, Vector3 ojo, Vector3 mira, int linterna = 1)
     {
-        Debug.Log("[FOTO] " + n + ";" + D13V(ojo) + ";" + D13V(mira) + ";" + linterna);
+        Debug.Log("[FOTO] " + n + ";" + TextoVector(ojo) + ";" + TextoVector(mira) + ";" + linterna);
     }
 
     // Fuera del todo: se apaga y se destruye.
-    static void D13Quitar(GameObject g)
+    static void QuitarDetalle(GameObject g)
     {
         // Destroy only takes effect at the end of the frame. Deactivating first keeps the rejected
         // try out of the checks made for later spots in this same frame.
@@ -44,7 +44,7 @@ public partial class Guion : MonoBehaviour
     }
 
     // Loft de secciones, cerrado y, si se pide, con tapas.
-    static Mesh D13Loft(List<Vector3[]> an, bool tapas = true)
+    static Mesh MallaLoft(List<Vector3[]> an, bool tapas = true)
     {
         int n = an[0].Length, m = an.Count;
         List<Vector3> v = new List<Vector3>();
@@ -104,7 +104,7 @@ public partial class Guion : MonoBehaviour
     }
 
     // Rejilla paramétrica superficie(u,v)->punto, triángulos girados hacia fuera.
-    static Mesh D13Rejilla(int nu, int nv, Func<float, float, Vector3> f,
+    static Mesh MallaRejilla(int nu, int nv, Func<float, float, Vector3> f,
                            Func<Vector3, Vector3> fuera, Vector2 escUV)
     {
         var v = new List<Vector3>(); var uv = new List<Vector2>(); var t = new List<int>();
@@ -135,7 +135,7 @@ public partial class Guion : MonoBehaviour
         return mesh;
     }
 
-    static GameObject D13Obj(Transform padre, string n, Mesh m, Material mat,
+    static GameObject PiezaMalla(Transform padre, string n, Mesh m, Material mat,
                              Vector3 lp, Quaternion? lr = null)
     {
         var g = new GameObject(n);
@@ -150,11 +150,11 @@ public partial class Guion : MonoBehaviour
     }
 
     // Ver por dentro también: el material, sin descartar caras traseras.
-    static Material D13Doble(Material m) { m.SetFloat("_Cull", 0f); return m; }
+    static Material DobleCara(Material m) { m.SetFloat("_Cull", 0f); return m; }
 
     // Prueba los sitios en orden, apoya el objeto en lo que haya debajo y lo
     // deja en el primero donde no estorbe; si ninguno vale, no lo pone.
-    GameObject D13Poner(string nombre, Func<GameObject> hacer,
+    GameObject PonerDetalle(string nombre, Func<GameObject> hacer,
                         IEnumerable<(Vector3 p, float yaw)> sitios, float desde,
                         bool mirarPaso, float minY = -3.4028235E+38f,
                         float margen = 0.006f, int max = 80)
@@ -171,11 +171,11 @@ public partial class Guion : MonoBehaviour
             g.transform.position += new Vector3(p.x - b.center.x, 0, p.z - b.center.z);
             if (!ApoyoCasa(g, p.y + desde, out float y, out string por))
             {
-                porque = por; D13Quitar(g); continue;
+                porque = por; QuitarDetalle(g); continue;
             }
             // This rejects supports below minY. For the organiser, that means anything under 0.35
             // m above the table's base.
-            if (y < minY) { porque = "apoyo demasiado bajo (" + y.ToString("F2") + ")"; D13Quitar(g); continue; }
+            if (y < minY) { porque = "apoyo demasiado bajo (" + y.ToString("F2") + ")"; QuitarDetalle(g); continue; }
             b = Caja(g);
             // The object is set so its bounds bottom sits 1 mm above the support height.
             g.transform.position += Vector3.up * (y - b.min.y + 0.001f);
@@ -185,7 +185,7 @@ public partial class Guion : MonoBehaviour
                 porque = ocup;
                 // Only the first four rejections are logged, to keep the log short.
                 if (n <= 4) Debug.Log("[Detalle13] " + nombre + " intento " + n + " NO: " + ocup);
-                D13Quitar(g); continue;
+                QuitarDetalle(g); continue;
             }
             // Recording the accepted box makes later props avoid this one.
             casaOcupado.Add(Caja(g));
@@ -239,19 +239,19 @@ public partial class Guion : MonoBehaviour
                 p.y = cm.max.y;
                 sitios.Add((p, Mathf.Atan2(d.x, d.z) * Mathf.Rad2Deg + 8f));
             }
-        var p1 = D13Poner("pastillero", D13HacerPastillero, sitios, 0.35f, false, cm.min.y + 0.35f);
+        var p1 = PonerDetalle("pastillero", HacerPastillero, sitios, 0.35f, false, cm.min.y + 0.35f);
         // This restores the table's boxes whether or not the organiser was placed, so it must stay
         // before the early return.
         foreach (var o in cerca) casaOcupado.Add(o);
         if (!p1) return;
         Vector3 c = p1.transform.position;
-        D13Foto("det_pastillero", c + dentro * 0.62f + Vector3.up * 0.75f +
+        FotoDetalle("det_pastillero", c + dentro * 0.62f + Vector3.up * 0.75f +
                 Vector3.Cross(Vector3.up, dentro) * 0.15f, c);
-        D13Foto("det_pastillero_cerca", c + dentro * 0.32f + Vector3.up * 0.3f, c);
+        FotoDetalle("det_pastillero_cerca", c + dentro * 0.32f + Vector3.up * 0.3f, c);
     }
 
     // Pastillero de siete casillas; la del medio, abierta y con una pastilla.
-    GameObject D13HacerPastillero()
+    GameObject HacerPastillero()
     {
         var raiz = new GameObject("Det_pastillero").transform;
         raiz.SetParent(raizCasa, false);
@@ -279,7 +279,7 @@ public partial class Guion : MonoBehaviour
                     PiezaLocal(raiz, "Pastillero_pared", new Vector3(x + s * .0234f / 2, .0095f, 0), new Vector3(.0014f, .019f, .03f), plast, .0006f);
                 foreach (int s in new[] { -1, 1 })
                     PiezaLocal(raiz, "Pastillero_pared", new Vector3(x, .0095f, s * .0286f / 2), new Vector3(.0248f, .019f, .0014f), plast, .0006f);
-                D13Pastilla(raiz, new Vector3(x + .004f, .0014f, -.005f));
+                PonerPastilla(raiz, new Vector3(x + .004f, .0014f, -.005f));
             }
             var br = new GameObject("Pastillero_bisagra").transform;
             br.SetParent(raiz, false);
@@ -290,15 +290,15 @@ public partial class Guion : MonoBehaviour
             PiezaLocal(br, "Pastillero_pestana", new Vector3(0, -.0006f, .0334f), new Vector3(.0117f, .0018f, .0044f), mat, .0008f);
             if (d == 3) br.localRotation = Quaternion.Euler(-106, 0, 0);
         }
-        D13Capsula(raiz, new Vector3(-.014f, 0, .043f), 38f);
-        D13Pastilla(raiz, new Vector3(.026f, 0, .031f));
+        PonerCapsula(raiz, new Vector3(-.014f, 0, .043f), 38f);
+        PonerPastilla(raiz, new Vector3(.026f, 0, .031f));
         foreach (var rnd in raiz.GetComponentsInChildren<Renderer>())
         { rnd.shadowCastingMode = ShadowCastingMode.Off; rnd.lightProbeUsage = LightProbeUsage.Off; }
         return raiz.gameObject;
     }
 
     // Cápsula de dos mitades torneadas: crema y roja.
-    static void D13Capsula(Transform p, Vector3 lp, float yaw)
+    static void PonerCapsula(Transform p, Vector3 lp, float yaw)
     {
         var g = new GameObject("Capsula").transform;
         g.SetParent(p, false);
@@ -319,7 +319,7 @@ public partial class Guion : MonoBehaviour
     }
 
     // Pastilla blanca torneada.
-    static void D13Pastilla(Transform p, Vector3 lp)
+    static void PonerPastilla(Transform p, Vector3 lp)
     {
         var perfil = new[]
         {
@@ -356,23 +356,23 @@ public partial class Guion : MonoBehaviour
         // The bed's own box is the only kind that is tall, wide and deep at once. It is set aside
         // so the bed does not block a slipper placed beneath it.
         foreach (var o in aCama) casaOcupado.Remove(o);
-        var p1 = D13Poner("zapatilla", () => D13HacerZapatilla(), sitios, .15f, false, ybajo - .05f, .004f);
+        var p1 = PonerDetalle("zapatilla", () => HacerZapatilla(), sitios, .15f, false, ybajo - .05f, .004f);
         // This restore must happen before the height check below, which can return early.
         foreach (var o in aCama) casaOcupado.Add(o);
         // A slipper whose top rises more than 13 cm above ybajo is removed after placement.
         if (p1 && Caja(p1).max.y > ybajo + .13f)
         {
             Debug.Log("[Detalle13] zapatilla demasiado alta para caber bajo la cama: fuera");
-            D13Quitar(p1); p1 = null;
+            QuitarDetalle(p1); p1 = null;
         }
         if (!p1) return;
         Vector3 c = p1.transform.position;
-        D13Foto("det_zapatilla", c + dir * 1f + Vector3.up * 1.15f + new Vector3(0, 0, cabezaN ? .35f : -.35f), c, 1);
-        D13Foto("det_zapatilla_cerca", c + dir * .55f + Vector3.up * .45f, c, 1);
+        FotoDetalle("det_zapatilla", c + dir * 1f + Vector3.up * 1.15f + new Vector3(0, 0, cabezaN ? .35f : -.35f), c, 1);
+        FotoDetalle("det_zapatilla_cerca", c + dir * .55f + Vector3.up * .45f, c, 1);
     }
 
     // Pantufla tumbada de lado: suela, plantilla y empeine de paño de cuadros con ribete.
-    GameObject D13HacerZapatilla()
+    GameObject HacerZapatilla()
     {
         // Perfiles a lo largo del pie, con s de -0.1375 (talón) a 0.1375 (punta). ry: el semiancho mayor de la
         // suela, 2.6 cm en el talón, 3.8 en medio y 4.2 en la punta; rz: el semiancho que de verdad tiene el
@@ -407,17 +407,17 @@ public partial class Guion : MonoBehaviour
         Material tela = new Material(MatCasa("c_cuadros_rojo", false)) { name = "Zapatilla_cuadros" };
         tela.SetTextureScale("_BaseMap", new Vector2(.45f, .45f));
         tela.SetColor("_BaseColor", new Color(.92f, .86f, .82f));     // rosa claro
-        D13Doble(tela);
-        D13Obj(t, "Zapatilla_suela", D13Loft(new() { contorno(0, .95f), contorno(.005f, 1f), contorno(.022f, 1f) }), suela, Vector3.zero);
-        D13Obj(t, "Zapatilla_plantilla", D13Loft(new() { contorno(.022f, .965f), contorno(.0255f, .95f) }), reja, Vector3.zero);
-        var paño = D13Rejilla(16, 14, (u, w) =>
+        DobleCara(tela);
+        PiezaMalla(t, "Zapatilla_suela", MallaLoft(new() { contorno(0, .95f), contorno(.005f, 1f), contorno(.022f, 1f) }), suela, Vector3.zero);
+        PiezaMalla(t, "Zapatilla_plantilla", MallaLoft(new() { contorno(.022f, .965f), contorno(.0255f, .95f) }), reja, Vector3.zero);
+        var paño = MallaRejilla(16, 14, (u, w) =>
         {
             // Along the length, s runs from -0.015 to 0.1354. The angle covers half a turn, from
             // one side of the foot over the top to the other.
             float s = Mathf.Lerp(-.015f, .1354375f, w), a = u * Mathf.PI;
             return new Vector3(Mathf.Cos(a) * rz(s) * 1.015f, .024f + Mathf.Sin(a) * sd(s), s);
         }, p => new Vector3(p.x, p.y - .022f, 0), Vector2.one);
-        D13Obj(t, "Zapatilla_empeine", paño, tela, Vector3.zero);
+        PiezaMalla(t, "Zapatilla_empeine", paño, tela, Vector3.zero);
         var proa = new List<Vector3>();
         for (int i = 0; i <= 10; i++)
         {
@@ -433,7 +433,7 @@ public partial class Guion : MonoBehaviour
 
     // Primera superficie que cuenta en esa dirección; vale solo si es una pared
     // (normal casi horizontal).
-    static bool D13Pared(Vector3 o, Vector3 d, float L, out RaycastHit hit)
+    static bool HayPared(Vector3 o, Vector3 d, float L, out RaycastHit hit)
     {
         hit = default;
         var hs = Physics.RaycastAll(o, d, L, ~0, QueryTriggerInteraction.Ignore)

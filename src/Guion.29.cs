@@ -32,7 +32,7 @@ public partial class Guion : MonoBehaviour
         {
             Vector3 centro = BC(px, 8.1f, pz);
             // A candidate needs a wall hit within 1.4 along DirC(0, 1), otherwise it is skipped.
-            if (!D13Pared(centro, DirC(0, 1), 1.4f, out RaycastHit h0))
+            if (!HayPared(centro, DirC(0, 1), 1.4f, out RaycastHit h0))
             {
                 motivo = "sin pared";
                 continue;
@@ -63,7 +63,7 @@ public partial class Guion : MonoBehaviour
                 // of 0.15 and 0.225.
                 Vector3 pe = h0.point + normal * 0.3f
                     + right0 * sx * 0.165f + Vector3.up * sy * 0.24f;
-                if (!D13Pared(pe, -normal, EXTRA_SUSTO, out RaycastHit he)
+                if (!HayPared(pe, -normal, EXTRA_SUSTO, out RaycastHit he)
                     || Mathf.Abs(he.distance - 0.3f) > 0.01f)
                 {
                     plana = false;
@@ -105,7 +105,7 @@ public partial class Guion : MonoBehaviour
                 motivo = "junto a las cortinas";
                 continue;
             }
-            GameObject cal = D13HacerCalendario(et, 0.3f, 0.45f);
+            GameObject cal = HacerCalendario(et, 0.3f, 0.45f);
             // The sheet stands 1.5 mm off the wall. Add the mesh's own minimum lift of 1.2 mm and
             // its back is about 2.7 mm clear.
             cal.transform.SetPositionAndRotation(h0.point + normal * 0.0015f, rot);
@@ -119,10 +119,10 @@ public partial class Guion : MonoBehaviour
                 + " (pared " + h0.collider.name + ")");
             // The wide shot stands 1.1 m out, at the height halfway between the calendar and 1.6.
             // A calendar at 1.4 gives a camera at 1.5.
-            D13Foto("det_calendario",
+            FotoDetalle("det_calendario",
                 cal.transform.position + normal * 1.1f + Vector3.down * (cal.transform.position.y - 1.6f) * 0.5f,
                 cal.transform.position, 1);
-            D13Foto("det_calendario_cerca", cal.transform.position + normal * 0.5f,
+            FotoDetalle("det_calendario_cerca", cal.transform.position + normal * 0.5f,
                 cal.transform.position, 1);
             return;
         }
@@ -132,7 +132,7 @@ public partial class Guion : MonoBehaviour
 
     // La hoja: rejilla con una ondulación leve, papel Lit a dos caras,
     // chincheta arriba y la caja de la interacción.
-    GameObject D13HacerCalendario(Texture2D tex, float W, float H)
+    GameObject HacerCalendario(Texture2D tex, float W, float H)
     {
         GameObject cont = new GameObject("Calendario_pared");
         cont.transform.SetParent(raizCasa, false);
@@ -142,10 +142,10 @@ public partial class Guion : MonoBehaviour
         mat.mainTexture = tex;
         mat.SetFloat("_Smoothness", 0.1f);
         mat.SetFloat("_Metallic", 0f);
-        D13Doble(mat);
+        DobleCara(mat);
         // For u and w from 0 to 1, the sheet spans W by H centered on the parent, with x running
         // from +W/2 at u = 0 to -W/2 at u = 1.
-        Mesh malla = D13Rejilla(8, 18, (u, w) =>
+        Mesh malla = MallaRejilla(8, 18, (u, w) =>
         {
             // El borde de abajo se separa un poco de la pared; el resto ondula.
             float seno = w < 0.16f ? 0.016f * Mathf.Pow((0.16f - w) / 0.16f, 2f) : 0f;
@@ -157,7 +157,7 @@ public partial class Guion : MonoBehaviour
             return new Vector3((0.5f - u) * W, (w - 0.5f) * H,
                 0.0012f + seno + Mathf.Max(0f, onda));
         }, p => Vector3.forward, Vector2.one);
-        D13Obj(cont.transform, "Calendario_hoja", malla, mat, Vector3.zero);
+        PiezaMalla(cont.transform, "Calendario_hoja", malla, mat, Vector3.zero);
         // Chincheta roja torneada, clavada arriba.
         PiezaTorno(cont.transform, "Calendario_chincheta",
             new Vector3(W * 0.005f, 0.48567706f * H, 0.0012f),
@@ -205,37 +205,37 @@ public partial class Guion : MonoBehaviour
         List<Bounds> otros = casaOcupado.Where(o =>
             Vector3.Distance(o.center, banco.position) < 3.2f).ToList();
 
-        GameObject radio = ColocarEnBanco(t, bb, otros, "radio desmontada", D13HacerRadioTrapo,
+        GameObject radio = ColocarEnBanco(t, bb, otros, "radio desmontada", HacerRadioTrapo,
             new[] { (0.06f, -0.04f, 4f), (0f, -0.04f, -3f), (0.12f, -0.04f, 6f), (-0.04f, -0.04f, 2f) });
         // Without the radio, nothing else goes on the bench and no shots are taken. A missing
         // cover, lid or screwdriver doesn't stop the rest.
         if (!radio) return;
-        ColocarEnBanco(t, bb, otros, "tapa trasera de la radio", D13HacerTapaRadio,
+        ColocarEnBanco(t, bb, otros, "tapa trasera de la radio", HacerTapaRadio,
             new[] { (-0.31f, -0.286f, 0f), (-0.24f, -0.286f, 0f), (0.36f, -0.286f, 0f) });
-        ColocarEnBanco(t, bb, otros, "tapa de tarro con tornillos", D13HacerTapaTarro,
+        ColocarEnBanco(t, bb, otros, "tapa de tarro con tornillos", HacerTapaTarro,
             new[] { (0.3f, 0.15f, 0f), (-0.14f, 0.2f, 0f), (0.22f, 0.21f, 0f), (0.32f, 0.04f, 0f) });
-        ColocarEnBanco(t, bb, otros, "destornillador", D13HacerDestornillador,
+        ColocarEnBanco(t, bb, otros, "destornillador", HacerDestornillador,
             new[] { (-0.04f, 0.215f, 14f), (0.1f, 0.22f, -10f), (-0.12f, 0.16f, 30f) });
 
         Vector3 cAparato = radio.transform.position;
         Vector3 frente = t.forward;
         // Both shots aim 8 cm above the radio's origin. The wide one stands 0.85 m in front, 0.75
         // m up and 0.2 m to the side.
-        D13Foto("det_radio", cAparato + frente * 0.85f + Vector3.up * 0.75f + t.right * 0.2f,
+        FotoDetalle("det_radio", cAparato + frente * 0.85f + Vector3.up * 0.75f + t.right * 0.2f,
             cAparato + Vector3.up * 0.08f, 1);
-        D13Foto("det_radio_cerca", cAparato + frente * 0.45f + Vector3.up * 0.32f,
+        FotoDetalle("det_radio_cerca", cAparato + frente * 0.45f + Vector3.up * 0.32f,
             cAparato + Vector3.up * 0.08f, 1);
     }
 
     // La radio sobre su trapo: caja de madera abierta, chasis de chapa con
     // válvulas, condensador, transformador, altavoz y dos cables.
-    GameObject D13HacerRadioTrapo()
+    GameObject HacerRadioTrapo()
     {
         GameObject raiz = new GameObject("Det_radio_desmontada");
         raiz.transform.SetParent(raizCasa, false);
 
         // El trapo: arrugado con ruido, plano bajo la radio y con una esquina levantada.
-        Mesh trapo = D13Rejilla(16, 12, (u, w) =>
+        Mesh trapo = MallaRejilla(16, 12, (u, w) =>
         {
             float x = (u - 0.5f) * 0.42f;
             float z = (w - 0.5f) * 0.32f;
@@ -250,9 +250,9 @@ public partial class Guion : MonoBehaviour
                 y += (u + w - 1.72f) * 0.035f;
             return new Vector3(x, y, z);
         }, p => Vector3.up, new Vector2(0.9f, 0.7f));
-        Material tela = D13Doble(new Material(MatCasa("c_trapo", false)) { name = "Trapo_banco" });
+        Material tela = DobleCara(new Material(MatCasa("c_trapo", false)) { name = "Trapo_banco" });
         tela.SetColor("_BaseColor", new Color(0.6f, 0.55f, 0.47f));
-        D13Obj(raiz.transform, "Radio_trapo", trapo, tela, Vector3.zero);
+        PiezaMalla(raiz.transform, "Radio_trapo", trapo, tela, Vector3.zero);
 
         // La caja de madera.
         Transform radio = new GameObject("Radio_valvulas").transform;
@@ -331,7 +331,7 @@ public partial class Guion : MonoBehaviour
         PiezaTorno(altavoz, "Altavoz_cono", Vector3.zero,
             new[] { new Vector2(0.012f, 0.016f), new Vector2(0.02f, 0.024f), new Vector2(0.038f, 0.038f),
                 new Vector2(0.049f, 0.046f), new Vector2(0.05f, 0.048f) },
-            D13Doble(MatColor("Altavoz_carton", new Color(0.36f, 0.28f, 0.19f), 0.1f, 0f)), false);
+            DobleCara(MatColor("Altavoz_carton", new Color(0.36f, 0.28f, 0.19f), 0.1f, 0f)), false);
 
         // Dos cables del chasis al altavoz.
         CableEn(radio, "Radio_cable_rojo", 0.0018f, MatColor("Cable_rojo", new Color(0.45f, 0.08f, 0.06f), 0.4f, 0f),
@@ -353,7 +353,7 @@ public partial class Guion : MonoBehaviour
 
     // La tapa trasera de la radio, apoyada inclinada: aglomerado con
     // rejilla de ranuras y una etiqueta.
-    GameObject D13HacerTapaRadio()
+    GameObject HacerTapaRadio()
     {
         GameObject raiz = new GameObject("Det_radio_tapa");
         raiz.transform.SetParent(raizCasa, false);
@@ -382,11 +382,11 @@ public partial class Guion : MonoBehaviour
     }
 
     // Una tapa de tarro boca arriba con cinco tornillos tumbados dentro.
-    GameObject D13HacerTapaTarro()
+    GameObject HacerTapaTarro()
     {
         GameObject raiz = new GameObject("Det_tapa_tarro");
         raiz.transform.SetParent(raizCasa, false);
-        Material latón = D13Doble(MatColor("Tapa_tarro", new Color(0.55f, 0.45f, 0.24f), 0.5f, 0.75f));
+        Material latón = DobleCara(MatColor("Tapa_tarro", new Color(0.55f, 0.45f, 0.24f), 0.5f, 0.75f));
         PiezaTorno(raiz.transform, "Tapa_tarro", Vector3.zero,
             new[] { new Vector2(0f, 0.0004f), new Vector2(0.034f, 0.0004f), new Vector2(0.036f, 0.002f),
                 new Vector2(0.036f, 0.011f), new Vector2(0.0345f, 0.012f), new Vector2(0.033f, 0.011f),
@@ -422,7 +422,7 @@ public partial class Guion : MonoBehaviour
 
     // Un destornillador tumbado: mango rojo y vástago de acero, con el eje
     // un poco inclinado.
-    GameObject D13HacerDestornillador()
+    GameObject HacerDestornillador()
     {
         GameObject raiz = new GameObject("Det_destornillador");
         raiz.transform.SetParent(raizCasa, false);
@@ -481,7 +481,7 @@ public partial class Guion : MonoBehaviour
                 return g;
             }
             Debug.Log("[Detalle13] " + nombre + " intento " + n + " NO: " + porque);
-            D13Quitar(g);
+            QuitarDetalle(g);
         }
         Debug.Log("[Detalle13] " + nombre + ": SIN SITIO (" + porque + ")");
         return null;

@@ -144,8 +144,8 @@ public partial class Guion : MonoBehaviour
                                 Vector3.down, out RaycastHit g2, 1f, ~0, QueryTriggerInteraction.Ignore)
                             || Mathf.Abs(g2.point.y - suelo) > 0.025f) suelos = false;
                     if (!suelos) { ult = "sin suelo debajo de la punta"; continue; }
-                    GameObject pat = D13Obj(raizCasa, "Det_patin_mecedora",
-                        D13Loft(cols),
+                    GameObject pat = PiezaMalla(raizCasa, "Det_patin_mecedora",
+                        MallaLoft(cols),
                         MatColor("Mecedora_barniz", new Color(0.42f, 0.27f, 0.15f), 0.55f, 0f),
                         borde);
                     // Identity rotation: the ring vertices are already built in world directions
@@ -160,9 +160,9 @@ public partial class Guion : MonoBehaviour
                     // Later raycasts and overlaps in this frame must see the new runner.
                     Physics.SyncTransforms();
                     Debug.Log($"[Detalle13] patín de mecedora bajo {sab.name} en {borde:F3} caja {Caja(pat):F3} hacia {dir:F2}");
-                    D13Foto("det_mecedora", borde + dir * 1.5f + lat * 0.5f + Vector3.up * 1.55f, borde + dir * 0.05f + Vector3.up * 0.15f);
-                    D13Foto("det_mecedora_cerca", borde + dir * 0.75f + lat * 0.25f + Vector3.up * 0.55f, borde + dir * 0.1f + Vector3.up * 0.05f);
-                    D13Foto("det_mecedora_lado", borde + dir * 0.15f + lat * 0.7f + Vector3.up * 0.3f, borde + dir * 0.08f + Vector3.up * 0.05f);
+                    FotoDetalle("det_mecedora", borde + dir * 1.5f + lat * 0.5f + Vector3.up * 1.55f, borde + dir * 0.05f + Vector3.up * 0.15f);
+                    FotoDetalle("det_mecedora_cerca", borde + dir * 0.75f + lat * 0.25f + Vector3.up * 0.55f, borde + dir * 0.1f + Vector3.up * 0.05f);
+                    FotoDetalle("det_mecedora_lado", borde + dir * 0.15f + lat * 0.7f + Vector3.up * 0.3f, borde + dir * 0.08f + Vector3.up * 0.05f);
                     // Only the first spot that passes every check is used.
                     return;
                 }
