@@ -61,14 +61,14 @@ public partial class Guion : MonoBehaviour
             if (fr.sqrMagnitude > 1e-6f) adelante = Vector3.Cross(fr.normalized, arriba);
         }
         adelante.y = 0f;
-        Vector3 haciaValija = Caja(puertaEntrada.gameObject).center - cam.center;
-        haciaValija.y = 0f;
+        Vector3 haciaPuerta = Caja(puertaEntrada.gameObject).center - cam.center;
+        haciaPuerta.y = 0f;
         // SignedAngle needs two non-zero flat vectors. If either is degenerate, the camera keeps
         // its rotation.
-        if (adelante.sqrMagnitude < 1e-5f || haciaValija.sqrMagnitude < 1e-5f) return;
+        if (adelante.sqrMagnitude < 1e-5f || haciaPuerta.sqrMagnitude < 1e-5f) return;
         // Turning about the box center keeps the camera on its spot on the table and only changes
         // its yaw.
-        camObj.RotateAround(cam.center, Vector3.up, Vector3.SignedAngle(adelante, haciaValija, Vector3.up));
+        camObj.RotateAround(cam.center, Vector3.up, Vector3.SignedAngle(adelante, haciaPuerta, Vector3.up));
     }
 
     // El protagonista se lleva la cámara de la mesa: se marca como suya y la de la mesa deja de verse.

@@ -206,8 +206,8 @@ public partial class Guion : MonoBehaviour
             v.zona.activo = true;          // ya son ventanas a medio tapar: cuenta de aquí hasta clavar todas
         }
         int total = ventanales.Count, hechas = 0;
-        string id = Idt(false, hechas, total);
-        Tareas.I.Nueva(id, Idt(true, hechas, total));
+        string id = TextoTapiar(false, hechas, total);
+        Tareas.I.Nueva(id, TextoTapiar(true, hechas, total));
         ultimoUsado = null;
         while (hechas < total)
         {
@@ -224,7 +224,7 @@ public partial class Guion : MonoBehaviour
                     var vent = ventanales[idx];
                     yield return ClavarTabla(vent);
                     // On the last window the task is marked done instead of adding a save point.
-                    if (vent.puestas >= vent.tablas.Count) { vent.zona.activo = false; string a = id; hechas++; id = Idt(false, hechas, total); Tareas.I.Cambiar(a, id, Idt(true, hechas, total)); if (hechas < total) { PuntoGuardado.TareaHecha(); Sonar("tarea_hecha", 0.35f); } else Tareas.I.Hecha(id); }
+                    if (vent.puestas >= vent.tablas.Count) { vent.zona.activo = false; string a = id; hechas++; id = TextoTapiar(false, hechas, total); Tareas.I.Cambiar(a, id, TextoTapiar(true, hechas, total)); if (hechas < total) { PuntoGuardado.TareaHecha(); Sonar("tarea_hecha", 0.35f); } else Tareas.I.Hecha(id); }
                 }
             }
             yield return null;
@@ -233,5 +233,5 @@ public partial class Guion : MonoBehaviour
     }
 
     // El texto de la tarea de tapiar con la cuenta de ventanas, «Tapia las ventanas (1/4)»; en inglés si «en».
-    static string Idt(bool en, int hechas, int total) => (en ? "Board up the windows (" : "Tapia las ventanas (") + hechas + "/" + total + ")";
+    static string TextoTapiar(bool en, int hechas, int total) => (en ? "Board up the windows (" : "Tapia las ventanas (") + hechas + "/" + total + ")";
 }
