@@ -13,9 +13,9 @@ public class CalendarioPared : Examinable
             : "Noviembre de 1994. El jueves 17, rodeado a boli: «Dr. Hale 10:00».";
         if (Visor.I.Mostrar(this, t, null) && Jugador.I)
         {
-            var ual = Jugador.I.camara.Find("Examinando");
+            var examinando = Jugador.I.camara.Find("Examinando");
             // Enlarged 1.7x only when Mostrar accepted the view.
-            if (ual) ual.localScale = Vector3.one * 1.7f;
+            if (examinando) examinando.localScale = Vector3.one * 1.7f;
         }
     }
 }

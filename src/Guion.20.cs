@@ -365,8 +365,8 @@ public partial class Guion : MonoBehaviour
 
     Puerta Trasera()
     {
-        objetos.TryGetValue("puerta_trasera", out Interactuable iop);
-        return iop as Puerta;
+        objetos.TryGetValue("puerta_trasera", out Interactuable trasera);
+        return trasera as Puerta;
     }
 
     void Echar(Puerta p)

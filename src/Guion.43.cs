@@ -38,7 +38,7 @@ public partial class Guion : MonoBehaviour
         string clip = "remate_cabeza";
         bool reptar = false;
         float dur = 2.3f;
-        bool pord = false;
+        bool enMecedora = false;
 
         // ---- el cerrojo y hacia dónde mira desde el porche ----
         if (puertaEntrada.abierta) puertaEntrada.CerrarDeGolpe();
@@ -81,7 +81,7 @@ public partial class Guion : MonoBehaviour
             distRem = 0.65f + Mathf.Abs(Vector3.Dot(cm.extents, new Vector3(Mathf.Abs(haciaMec.x), 0f, Mathf.Abs(haciaMec.z)))) + RemateMecDist;
             // The camera never drops below 0.55 m above the feet.
             bajaRem = Mathf.Max(0.55f, cm.max.y - piePt.y - RemateMecBaja);   // al sentarse cae a su altura, no la rebasa
-            pord = true;
+            enMecedora = true;
             // fuego y llamas encendidos
             Fuego(true);
             Llamas(true);
@@ -179,7 +179,7 @@ public partial class Guion : MonoBehaviour
         Vector3 camPos = piePt + mira * distRem;
         // When the creature was sunk, the camera height follows the face, except at the chair.
         // Otherwise the height is a fixed offset above the feet.
-        camPos.y = hundido > 0f && !pord ? cara.y - 0.15f : piePt.y + bajaRem;
+        camPos.y = hundido > 0f && !enMecedora ? cara.y - 0.15f : piePt.y + bajaRem;
         Vector3 objetivo = cara + Vector3.down * 0.35f;
         camTrip.transform.SetPositionAndRotation(camPos, Quaternion.LookRotation(objetivo - camPos));
         camTrip.fieldOfView = fov;

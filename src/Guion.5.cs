@@ -366,11 +366,11 @@ public partial class Guion : MonoBehaviour
         // Suelo_a se rehace en dos tramos recortados de su propia malla, dejando libre el hueco
         // de la escalera; cada tramo lleva su colisión.
         int partesEsc = 0;
-        foreach ((float axz, float arz, float azz, float brz) in new[] {
+        foreach ((float ax, float bx, float ay, float by) in new[] {
             (0.25f, 8.4f, 0.25f, 8.75f),
             (8.4f, 10.2f, 1.6f, 8.75f) })
         {
-            Vector3 P0 = B(axz, azz, 0f), P1 = B(arz, brz, 0f);
+            Vector3 P0 = B(ax, ay, 0f), P1 = B(bx, by, 0f);
             Vector3 P0l = rampa.InverseTransformPoint(P0), P1l = rampa.InverseTransformPoint(P1);
             Bounds cajaL = new Bounds((P0l + P1l) * 0.5f,
                 new Vector3(Mathf.Abs(P1l.x - P0l.x), Mathf.Abs(P1l.y - P0l.y), Mathf.Abs(P1l.z - P0l.z)));
