@@ -90,6 +90,19 @@ public class JuegoJobs : ConJuego
     }
 
     [Fact]
+    public void LaCompraSeTachaAlCogerLoUltimoYTocaPagar()
+    {
+        Jugar(() =>
+        {
+            Poner<Interactuable>("Pan", Delante, 0.3f, i => i.id = "compra_pan");
+            Poner<Interactuable>("Caja", new Vector3(10f, 0.5f, -10f), 0.5f, i => i.id = "pagar");
+        }, "- Coge la compra (0/1): pan");
+        Pulsar(Key.E);
+        Assert.Contains("<s>Coge la compra (0/1): pan</s>", Tareas.I.lista.text);
+        Assert.True(Esperar("- Paga en la caja"), Pantalla());
+    }
+
+    [Fact]
     public void NarradorSubtitulosBarraYElecciones()
     {
         PlayerPrefs.SetInt("ingles", 1);
